@@ -74,7 +74,7 @@ namespace PeakCasino.Economy
             var rows = new List<(string name, int chips)>();
             if (PhotonNetwork.InRoom)
             {
-                foreach (Player p in PhotonNetwork.PlayerList)
+                foreach (Photon.Realtime.Player p in PhotonNetwork.PlayerList)
                     rows.Add((Clean(p.NickName), Wallet.ChipsOf(p)));
             }
             else

@@ -61,7 +61,7 @@ namespace PeakCasino.Economy
         }
 
         /// <summary>Chips of ANY player (for the leaderboard). Own wallet read locally.</summary>
-        public static int ChipsOf(Player player)
+        public static int ChipsOf(Photon.Realtime.Player player)
         {
             try
             {

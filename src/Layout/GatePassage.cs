@@ -23,6 +23,49 @@ namespace PeakCasino.Layout
         private readonly HashSet<Collider> _ignored = new HashSet<Collider>();
         private readonly HashSet<Collider> _now = new HashSet<Collider>();
 
+        /// <summary>
+        /// Makes the passage for the airport collider: a floor slab under the zone and a wall at
+        /// each end of it, so a player whose collision with the airport is ignored still stands
+        /// on something and cannot leave the passage sideways into the airport's walls.
+        /// </summary>
+        public static GatePassage Create(Collider airport)
+        {
+            var go = new GameObject("CasinoGatePassage") { layer = airport.gameObject.layer };
+            var passage = go.AddComponent<GatePassage>();
+            passage._airport = airport;
+            Vector3 min = Zone.min, max = Zone.max;
+            passage.Box("Floor", new Vector3(min.x, min.y, min.z), new Vector3(max.x, 0f, max.z));
+            passage.Box("WallWest", new Vector3(min.x - 0.4f, 0f, min.z), new Vector3(min.x, max.y, max.z));
+            passage.Box("WallEast", new Vector3(max.x, 0f, min.z), new Vector3(max.x + 0.4f, max.y, max.z));
+            passage._parts.AddRange(go.GetComponentsInChildren<Collider>(true));
+            CasinoLog.Info($"[Gate] Durchgang ueber '{airport.name}' aufgebaut.");
+            return passage;
+        }
+
+        /// <summary>
+        /// Every physics step: colliders inside the zone ignore the airport; one that has left the
+        /// zone gets its collision with the airport back.
+        /// </summary>
+        private void FixedUpdate()
+        {
+            if (_airport == null) return;
+            _now.Clear();
+            int n = Physics.OverlapBoxNonAlloc(Zone.center, Zone.extents, _hits);
+            for (int i = 0; i < n; i++)
+            {
+                Collider c = _hits[i];
+                if (c == null || c == _airport || _parts.Contains(c)) continue;
+                _now.Add(c);
+                if (_ignored.Add(c)) Physics.IgnoreCollision(c, _airport, true);
+            }
+            foreach (Collider c in new List<Collider>(_ignored))
+            {
+                if (_now.Contains(c)) continue;
+                _ignored.Remove(c);
+                if (c != null) Physics.IgnoreCollision(c, _airport, false);
+            }
+        }
+
         private static Bounds MakeBounds(Vector3 min, Vector3 max)
         {
             var b = new Bounds();

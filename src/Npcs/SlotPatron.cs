@@ -59,7 +59,7 @@ namespace PeakCasino.Npcs
             _wasSpinning = spinning;
             if (!_seated || !CasinoNet.IsAuthority || Time.time < _nextSpin) return;
             _nextSpin = Time.time + UnityEngine.Random.Range(7f, 18f);
-            if (sm.State == SlotMachine.MachineState.WaitingForPlayer)
+            if (sm.State == SlotMachine.MachineState.Idle)
                 sm.TryNpcSpin(_body.DisplayName);
         }
         private void CheckPlace()

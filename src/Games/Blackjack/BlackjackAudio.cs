@@ -78,7 +78,7 @@ public static class BlackjackAudio
 			// Master group.
 			try
 			{
-				SFX_Player player = Object.FindFirstObjectByType<SFX_Player>();
+				SFX_Player player = UnityEngine.Object.FindFirstObjectByType<SFX_Player>();
 				if (player != null && player.defaultMixerGroup != null)
 				{
 					_sfxGroup = player.defaultMixerGroup;

@@ -146,7 +146,7 @@ public sealed class BlackjackNet : IOnEventCallback
 	{
 		try
 		{
-			Player master = PhotonNetwork.MasterClient;
+			Photon.Realtime.Player master = PhotonNetwork.MasterClient;
 			return master != null && photonEvent.Sender == master.ActorNumber;
 		}
 		catch

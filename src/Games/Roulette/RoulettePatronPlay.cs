@@ -234,11 +234,11 @@ namespace PeakCasino.Games.Roulette
             var reactions = new List<KeyValuePair<NpcPatron, NpcPatron.Reaction>>();
             for (int i = 0; i < patrons.Count; i++)
             {
-                // A bestPayout of 35 means a straight number hit, which gives BigWinner.
+                // A bestPayout of 35 means a straight number hit, which gives BigWin.
                 int back = RoulettePayout.ReturnedTableChips(_table.Bets, ActorOf(i), number, out var staked, out var bestPayout);
                 if (staked == 0 || patrons[i] == null) continue;
-                var reaction = back <= 0 ? NpcPatron.Reaction.Loser
-                    : bestPayout >= 35 ? NpcPatron.Reaction.BigWinner : NpcPatron.Reaction.Winner;
+                var reaction = back <= 0 ? NpcPatron.Reaction.Lose
+                    : bestPayout >= 35 ? NpcPatron.Reaction.BigWin : NpcPatron.Reaction.Win;
                 reactions.Add(new KeyValuePair<NpcPatron, NpcPatron.Reaction>(patrons[i], reaction));
                 CasinoLog.Debug($"[Roulette/Npc] Tisch {_table.Id}: {patrons[i].Name} {reaction} ({staked} Chips gesetzt, {back} zurueck).");
             }

@@ -3,7 +3,6 @@
 // eingefaerbt, Chip-Material aus dem Chip-Prefab uebernommen, Anker aus dem Prefab.
 using System;
 using System.Collections.Generic;
-using PeakCasino.Games.Roulette.Audio;
 using UnityEngine;
 
 namespace PeakCasino.Games.Roulette

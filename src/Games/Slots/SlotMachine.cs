@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PeakCasino.Core;
 using PeakCasino.Economy;
 using UnityEngine;
 

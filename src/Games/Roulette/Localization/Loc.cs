@@ -89,9 +89,9 @@ namespace PeakCasino.Games.Roulette.Localization
             LocalizedText.Language gameLang;
             // If the game language cannot be read, English is assumed.
             try { gameLang = LocalizedText.CURRENT_LANGUAGE; }
-            catch { gameLang = LocalizedText.Language.ENGLISH; }
+            catch { gameLang = LocalizedText.Language.English; }
             // Every game language other than German maps to English.
-            _current = gameLang == LocalizedText.Language.GERMAN ? ModLanguage.German : ModLanguage.English;
+            _current = gameLang == LocalizedText.Language.German ? ModLanguage.German : ModLanguage.English;
         }
 
         /// <summary>Liefert die Übersetzung zum Schlüssel, Fallback Englisch, sonst der Schlüssel.</summary>

@@ -79,9 +79,9 @@ namespace PeakCasino.Games.Slots.Localization
             LocalizedText.Language lang;
             // Any failure to read the game's language counts as English.
             try { lang = LocalizedText.CURRENT_LANGUAGE; }
-            catch { lang = LocalizedText.Language.ENGLISH; }
+            catch { lang = LocalizedText.Language.English; }
             // Ausser German behandeln wir alles als English (Fallback)
-            _current = lang == LocalizedText.Language.GERMAN ? ModLanguage.German : ModLanguage.English;
+            _current = lang == LocalizedText.Language.German ? ModLanguage.German : ModLanguage.English;
         }
 
         /// <summary>String holen; unbekannter Schluessel → der Schluessel selbst (auffaellig, nie leer).</summary>
