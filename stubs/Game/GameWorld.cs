@@ -51,6 +51,7 @@ public static class GameWorld
         _mixer = AudioMixer.Create("Master", new[] { "Master", "Master/SFX", "Master/Music" },
             new Dictionary<string, float> { ["MasterVolume"] = 0f, ["SFXVolume"] = 0f, ["MusicVolume"] = 0f });
         new StaticReferences { name = "StaticReferences", masterMixerGroup = _mixer.FindMatchingGroups("Master")[0] };
+        TMP_FontAsset.Create("DarumaDropOne-Regular SDF");
         _items = new ItemDatabase { name = "ItemDatabase" };
         ushort id = 0;
         foreach ((string name, string display) in GameItems)
