@@ -18,9 +18,10 @@ namespace PeakCasino.Npcs
 
         public static void Populate(Transform casino, CasinoLayoutData data)
         {
-            // Resetting the count makes every build hand out the same names, figures and seeds in
-            // the same order. The call order below is part of that.
+            // Resetting the counts makes every build hand out the same names, figures, seeds and
+            // seats in the same order. The call order below is part of that.
             _count = 0;
+            _seatCounter = 0;
             TablePatrons.Clear();
             _root = new GameObject("Npcs").transform;
             _root.SetParent(casino, false);
