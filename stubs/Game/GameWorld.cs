@@ -22,6 +22,15 @@ public static class GameWorld
     private static bool _airportRemixed;
     private static AudioMixer _mixer;
     private static ItemDatabase _items;
+    private static int _relayPort;
+    private static bool _serve;
+
+    /// <summary>Held around each frame of the wall-clock loop of a shared room; the host program holds it
+    /// around each command, so commands and frames never run at once.</summary>
+    public static readonly object FrameLock = new object();
+
+    /// <summary>Whether the game plays in a room shared through the relay (frames then follow the wall clock).</summary>
+    public static bool Shared => _relayPort != 0;
 
     /// <summary>Items of the game: prefab name and the name it shows.</summary>
     private static readonly (string name, string display)[] GameItems =
@@ -75,9 +84,11 @@ public static class GameWorld
             new GameObject("TitleMenu");
             return;
         }
-        if (!PhotonNetwork.InRoom) PhotonNetwork.JoinSoloRoom(_nickName);
+        if (!PhotonNetwork.InRoom && !(Shared && PhotonNetwork.JoinRelayRoom(_relayPort, _nickName, _serve)))
+            PhotonNetwork.JoinSoloRoom(_nickName);
         if (scene == "Airport") MakeAirport();
         else new GameObject("Map").transform.position = Vector3.zero;
+        if (scene == "Airport" && _airportRemixed) new GameObject("Airport Remixed").AddComponent<RemixedTerminal>();
         MakeLocalPlayer();
     }
 
@@ -149,9 +160,68 @@ public static class GameWorld
 
     public static Character Me => Character.localCharacter;
 
-    /// <summary>Runs the frame loop for the given simulated seconds.</summary>
+    /// <summary>
+    /// Plays in a room shared with another player through the relay on 127.0.0.1:port (serve: opened
+    /// by this process, whose player joins first): the rooms joined from now on are that room, and
+    /// the frame loop runs on the wall clock in the background, one frame per 1/30 s of real time,
+    /// each frame under FrameLock.
+    /// </summary>
+    public static void Share(int port, bool serve)
+    {
+        _relayPort = port;
+        _serve = serve;
+        new System.Threading.Thread(RunOnWallClock) { IsBackground = true, Name = "Frame loop" }.Start();
+    }
+
+    /// <summary>Frames follow the wall clock; frames a command ran itself count, so the simulated
+    /// clock never runs ahead of real time for long.</summary>
+    private static void RunOnWallClock()
+    {
+        var wall = System.Diagnostics.Stopwatch.StartNew();
+        double start;
+        lock (FrameLock) start = Time.timeAsDouble;
+        while (true)
+        {
+            lock (FrameLock)
+            {
+                for (int n = 0; n < 5 && Time.timeAsDouble + Engine.Step <= start + wall.Elapsed.TotalSeconds; n++)
+                {
+                    try { Engine.Frame(); }
+                    catch (Exception e) { Console.WriteLine("[Error  : Unity Log] " + e); }
+                }
+            }
+            System.Threading.Thread.Sleep(5);
+        }
+    }
+
+    /// <summary>The room as this client sees it: its name and master client, then each player with
+    /// actor number, nickname and custom properties.</summary>
+    public static IEnumerable<string> Players()
+    {
+        if (!PhotonNetwork.InRoom)
+        {
+            yield return "not in a room";
+            yield break;
+        }
+        yield return $"room {PhotonNetwork.CurrentRoom.Name}: master #{PhotonNetwork.MasterClient?.ActorNumber}, {Properties(PhotonNetwork.CurrentRoom.CustomProperties)}";
+        foreach (Photon.Realtime.Player p in PhotonNetwork.PlayerList)
+            yield return $"#{p.ActorNumber} {p.NickName}" + (p.IsLocal ? " (you)" : "")
+                + (p.ActorNumber == PhotonNetwork.MasterClient?.ActorNumber ? " (master)" : "") + " " + Properties(p.CustomProperties);
+    }
+
+    private static string Properties(ExitGames.Client.Photon.Hashtable table)
+        => "{" + string.Join(", ", table.Select(kv => kv.Key + "=" + Convert.ToString(kv.Value, CultureInfo.InvariantCulture))
+            .OrderBy(s => s, StringComparer.Ordinal)) + "}";
+
+    /// <summary>Runs the frame loop for the given simulated seconds; in a shared room waits that many
+    /// real seconds while the wall-clock loop runs the frames (call it without holding FrameLock).</summary>
     public static void Wait(float seconds)
     {
+        if (Shared)
+        {
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            return;
+        }
         int frames = Math.Max(1, (int)Math.Round(seconds / Engine.Step));
         for (int i = 0; i < frames; i++) Engine.Frame();
     }
@@ -319,4 +389,20 @@ public static class GameWorld
     }
 
     public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+}
+
+/// <summary>The other plug-in's map root: it builds its terminal a few seconds after the scene loads.</summary>
+public class RemixedTerminal : MonoBehaviour
+{
+    private float _buildAt;
+
+    private void Start() => _buildAt = Time.time + 3f;
+
+    private void Update()
+    {
+        if (_buildAt <= 0f || Time.time < _buildAt) return;
+        _buildAt = 0f;
+        foreach (string part in new[] { "Terminal", "Gates", "Runway" })
+            new GameObject(part).transform.SetParent(transform, false);
+    }
 }

@@ -1,21 +1,32 @@
 // The start of the casino plug-in outside the game: a console program that plays the game and BepInEx
 // (through GameWorld in stubs/), loads the plug-in, then reads one command a line from standard input
-// and prints what a player would see.
+// and prints what a player would see. With --serve PORT it opens the room relay on 127.0.0.1:PORT and
+// its player joins that room first (as master); with --join PORT it joins that room. Frames then run
+// on the wall clock in the background and each command runs under GameWorld.FrameLock.
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 string name = "Player";
 bool remixed = false;
+int relayPort = 0;
+bool serve = false;
 for (int i = 0; i < args.Length; i++)
 {
     if (args[i] == "--name" && i + 1 < args.Length) name = args[++i];
     else if (args[i] == "--airport-remixed") remixed = true;
+    else if ((args[i] == "--serve" || args[i] == "--join") && i + 1 < args.Length)
+    {
+        serve = args[i] == "--serve";
+        relayPort = int.Parse(args[++i], CultureInfo.InvariantCulture);
+    }
 }
 
 GameWorld.Boot(name, remixed, typeof(PeakCasino.Plugin).Assembly);
-Console.WriteLine("Ready. Commands: scene, wait, goto, use, look, key, click, gui, texts, find, sounds, items, pickup, lang, die, revive, quit.");
+if (relayPort != 0) GameWorld.Share(relayPort, serve);
+Console.WriteLine("Ready. Commands: scene, wait, goto, use, look, key, click, gui, texts, find, sounds, items, pickup, players, lang, die, revive, quit.");
 
 string line;
 while ((line = Console.ReadLine()) != null)
@@ -23,6 +34,9 @@ while ((line = Console.ReadLine()) != null)
     string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 0 || words[0].StartsWith('#')) continue;
     string rest = words.Length > 1 ? words[1].Trim() : "";
+    // A shared room's frames run meanwhile; a wait lets them run, any other command holds them off.
+    bool hold = words[0] != "wait";
+    if (hold) Monitor.Enter(GameWorld.FrameLock);
     Console.WriteLine("> " + line.Trim());
     try
     {
@@ -49,6 +63,7 @@ while ((line = Console.ReadLine()) != null)
             case "sounds": Print(GameWorld.Sounds()); break;
             case "items": Print(GameWorld.Items()); break;
             case "pickup": Console.WriteLine(GameWorld.Pickup(rest)); break;
+            case "players": Print(GameWorld.Players()); break;
             case "lang": GameWorld.Language(Enum.Parse<LocalizedText.Language>(rest, true)); break;
             case "die": GameWorld.Die(); break;
             case "revive": GameWorld.Revive(); break;
@@ -59,6 +74,10 @@ while ((line = Console.ReadLine()) != null)
     catch (Exception ex) when (ex is FormatException or ArgumentException or IndexOutOfRangeException)
     {
         Console.WriteLine("Bad command: " + ex.Message);
+    }
+    finally
+    {
+        if (hold) Monitor.Exit(GameWorld.FrameLock);
     }
 }
 

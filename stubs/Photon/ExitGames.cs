@@ -1,5 +1,6 @@
 // Stand-in for Photon's ExitGames.Client.Photon types (Hashtable, EventData, SendOptions) as the game's
-// networking uses them; plain, no wire format: a solo room hands events over in memory.
+// networking uses them; plain: a solo room hands events over in memory, a shared room sends them through
+// the relay's own wire format (Relay.cs).
 using System.Collections.Generic;
 
 namespace ExitGames.Client.Photon
@@ -25,7 +26,8 @@ namespace ExitGames.Client.Photon
         public int Sender { get; internal set; }
     }
 
-    /// <summary>How an event travels; a solo room delivers everything at once, so it carries no data.</summary>
+    /// <summary>How an event travels; a solo room delivers everything at once and the relay delivers
+    /// everything reliably and in order, so it carries no data.</summary>
     public struct SendOptions
     {
         public static readonly SendOptions SendReliable;

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN's Photon.Pun.PhotonNetwork as the game uses it (plus the game's item
-// spawn into the room); plain: one solo room kept in memory, events handed over at once.
+// spawn into the room); plain: a solo room kept in memory with events handed over at once, or a room
+// shared with another player through the relay on 127.0.0.1 (Relay.cs).
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -15,6 +16,11 @@ namespace Photon.Pun
     {
         private static readonly List<IOnEventCallback> EventTargets = new List<IOnEventCallback>();
         private static Room _room;
+        private static RelayClient _relay;
+        private static RelayServer _server;
+        private static int _serverPort;
+        private static int _lastViewId;
+        private static readonly Dictionary<int, PhotonView> Views = new Dictionary<int, PhotonView>();
         private static Player _offlinePlayer = new Player(-1, null, true);
 
         public static bool InRoom => _room != null;
@@ -33,8 +39,9 @@ namespace Photon.Pun
         /// <summary>The room's players sorted by actor number; empty outside a room.</summary>
         public static Player[] PlayerList => _room != null ? _room.PlayerArray : Array.Empty<Player>();
 
-        /// <summary>The room's shared clock, here the engine's simulated clock.</summary>
-        public static double Time => UnityEngine.Time.timeAsDouble;
+        /// <summary>The room's shared clock: in a shared room the relay's (seconds since the room opened),
+        /// in a solo room the engine's simulated clock.</summary>
+        public static double Time => _relay != null ? _relay.Time : UnityEngine.Time.timeAsDouble;
 
         /// <summary>Host entry: creates and joins a room alone, as the game does for a solo run.
         /// The client becomes master with actor number 1; a room the client is still in is left first.</summary>
@@ -47,12 +54,64 @@ namespace Photon.Pun
             _offlinePlayer = new Player(-1, nickName, true);
         }
 
+        /// <summary>Host entry: joins the room of the relay on 127.0.0.1:port, first opening that relay
+        /// in this process when serve is set (the serving player then joins first, as master). A room
+        /// the client is still in is left first. False, with an error logged, when no relay answers.</summary>
+        public static bool JoinRelayRoom(int port, string nickName, bool serve)
+        {
+            LeaveRoom();
+            if (serve && (_server == null || _serverPort != port))
+            {
+                _server = RelayServer.Open(port);
+                _serverPort = port;
+            }
+            RelayClient relay = RelayClient.Join(port, nickName, TimeSpan.FromSeconds(10));
+            if (relay == null)
+            {
+                Debug.LogError("No room relay answers on 127.0.0.1:" + port + ".");
+                return false;
+            }
+            _relay = relay;
+            _room = relay.Room;
+            _offlinePlayer = new Player(-1, nickName, true);
+            return true;
+        }
+
         /// <summary>Leaves the current room; false when the client is in none.</summary>
         public static bool LeaveRoom()
         {
             if (_room == null) return false;
+            _relay?.Close();
+            _relay = null;
             _room = null;
+            Views.Clear();
             return true;
+        }
+
+        /// <summary>Called by the frame loop at the start of each frame: applies what the shared room
+        /// sent since the last frame (players joining and leaving, properties, events, items, RPCs).</summary>
+        internal static void Dispatch() => _relay?.Dispatch();
+
+        /// <summary>The relay closed the connection: the client is out of the room.</summary>
+        internal static void Disconnected(RelayClient relay)
+        {
+            if (relay != _relay) return;
+            LeaveRoom();
+            Debug.LogError("The room relay closed the connection; the client left the room.");
+        }
+
+        internal static void Deliver(EventData data)
+        {
+            foreach (IOnEventCallback target in EventTargets.ToArray())
+            {
+                target.OnEvent(data);
+            }
+        }
+
+        /// <summary>Sends a property change of a player (actor number) or of the room (0) to the others in a shared room.</summary>
+        internal static void SendProperties(Room room, int actor, Hashtable changes)
+        {
+            if (_relay != null && room == _room) _relay.SendProperties(actor, changes);
         }
 
         /// <summary>Registers a target for the room's callbacks; event callbacks receive every raised event.</summary>
@@ -69,13 +128,14 @@ namespace Photon.Pun
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             if (_room == null) return false;
+            if (_relay != null)
+            {
+                _relay.SendEvent(eventCode, eventContent, raiseEventOptions ?? new RaiseEventOptions());
+                return true;
+            }
             if (Reaches(raiseEventOptions ?? new RaiseEventOptions(), _room.LocalActorNumber))
             {
-                var data = new EventData { Code = eventCode, CustomData = eventContent, Sender = _room.LocalActorNumber };
-                foreach (IOnEventCallback target in EventTargets.ToArray())
-                {
-                    target.OnEvent(data);
-                }
+                Deliver(new EventData { Code = eventCode, CustomData = eventContent, Sender = _room.LocalActorNumber });
             }
             return true;
         }
@@ -92,15 +152,54 @@ namespace Photon.Pun
         }
 
         /// <summary>Makes an item of the game's item database as an object of the room and returns it
-        /// with its PhotonView; null outside a room or for a name the database does not know. The
-        /// caller's flag changes nothing in a solo room.</summary>
+        /// with its PhotonView; null outside a room or for a name the database does not know. In a
+        /// shared room every other client makes a copy with the same ViewID. The caller's flag
+        /// changes nothing here.</summary>
         public static GameObject InstantiateItemRoom(string prefabName, Vector3 position, Quaternion rotation, bool flag)
         {
             if (_room == null) return null;
+            GameObject item = MakeItem(prefabName, position, rotation);
+            if (item == null || _relay == null) return item;
+            PhotonView view = item.GetComponent<PhotonView>();
+            view.ViewID = _room.LocalActorNumber * 1000 + ++_lastViewId;
+            Views[view.ViewID] = view;
+            _relay.SendSpawn(prefabName, position, rotation, view.ViewID);
+            return item;
+        }
+
+        private static GameObject MakeItem(string prefabName, Vector3 position, Quaternion rotation)
+        {
             if (!SingletonAsset<ItemDatabase>.Instance.TryGetItemPrefab(prefabName, out Item prefab) || prefab == null) return null;
             GameObject item = UnityEngine.Object.Instantiate(prefab.gameObject, position, rotation);
             if (item.GetComponent<PhotonView>() == null) item.AddComponent<PhotonView>();
             return item;
+        }
+
+        /// <summary>Another client made a room item: the copy here gets the same ViewID.</summary>
+        internal static void SpawnCopy(string prefabName, Vector3 position, Quaternion rotation, int viewId)
+        {
+            GameObject item = MakeItem(prefabName, position, rotation);
+            if (item == null)
+            {
+                Debug.LogError("Room item '" + prefabName + "' is not in the item database.");
+                return;
+            }
+            PhotonView view = item.GetComponent<PhotonView>();
+            view.ViewID = viewId;
+            Views[viewId] = view;
+        }
+
+        /// <summary>Whether an RPC of this view goes through the shared room (a room item's view in a shared room).</summary>
+        internal static bool Shares(PhotonView view) => _relay != null && view.ViewID != 0;
+
+        internal static void SendRpc(PhotonView view, string methodName, RpcTarget target, object[] parameters)
+            => _relay.SendRpc(view.ViewID, methodName, target, parameters);
+
+        /// <summary>An RPC from another client (or via the relay from this one) for the copy with that ViewID.</summary>
+        internal static void ReceiveRpc(int viewId, string methodName, object[] parameters)
+        {
+            if (Views.TryGetValue(viewId, out PhotonView view) && view != null) view.Execute(methodName, parameters);
+            else Debug.LogError("RPC '" + methodName + "' for view " + viewId + ", which this client does not have.");
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN's Photon.Pun.PhotonView, RpcTarget and PunRPC as the game uses them;
-// plain: an RPC that includes the local client calls the marked methods on its GameObject at once.
+// plain: an RPC that includes the local client calls the marked methods on its GameObject at once; in a
+// shared room a room item's RPC also reaches the other clients' copies through the relay.
 using System;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -26,8 +27,16 @@ namespace Photon.Pun
 
     public class PhotonView : MonoBehaviour
     {
+        /// <summary>The view's number in the room, the same on every client's copy; 0 for a view the
+        /// room does not share (every view of a solo room).</summary>
+        public int ViewID { get; internal set; }
+
         /// <summary>Calls the [PunRPC] method of that name on every component of this GameObject
-        /// when the target includes the local client (the only one in a solo room).</summary>
+        /// when the target includes the local client (the only one in a solo room). In a shared room
+        /// the copies of the other clients that the target names get it through the relay: All and
+        /// the buffered targets run here at once and there when the relay forwards them (buffered
+        /// ones also for players who join later), ViaServer ones run here too only when the relay
+        /// sends them back, MasterClient runs only on the master.</summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
             if (!PhotonNetwork.InRoom)
@@ -35,16 +44,20 @@ namespace Photon.Pun
                 Debug.LogError("RPC '" + methodName + "' not sent: the client is not in a room.");
                 return;
             }
+            parameters ??= Array.Empty<object>();
+            bool shared = PhotonNetwork.Shares(this);
             bool local = target switch
             {
                 RpcTarget.Others or RpcTarget.OthersBuffered => false,
                 RpcTarget.MasterClient => PhotonNetwork.IsMasterClient,
+                RpcTarget.AllViaServer or RpcTarget.AllBufferedViaServer => !shared,
                 _ => true
             };
-            if (local) Execute(methodName, parameters ?? Array.Empty<object>());
+            if (shared && !(target == RpcTarget.MasterClient && local)) PhotonNetwork.SendRpc(this, methodName, target, parameters);
+            if (local) Execute(methodName, parameters);
         }
 
-        private void Execute(string methodName, object[] parameters)
+        internal void Execute(string methodName, object[] parameters)
         {
             bool found = false;
             foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())

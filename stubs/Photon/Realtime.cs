@@ -1,5 +1,6 @@
 // Stand-in for Photon's Photon.Realtime types (Player, Room, RaiseEventOptions, ReceiverGroup,
-// IOnEventCallback) as the game's networking uses them; plain: the room lives in memory.
+// IOnEventCallback) as the game's networking uses them; plain: the room lives in memory (in a shared
+// room, a mirror of the relay's room that PhotonNetwork keeps up to date).
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
@@ -52,12 +53,17 @@ namespace Photon.Realtime
 
         public Hashtable CustomProperties { get; } = new Hashtable();
 
+        /// <summary>The room the player is in; null for the local player outside a room.</summary>
+        internal Room Room { get; set; }
+
         /// <summary>Merges the given properties into this player's (a null value removes the key).
-        /// With expectedProperties, nothing is set unless every expected value matches.</summary>
+        /// With expectedProperties, nothing is set unless every expected value matches. In a shared
+        /// room the change applies here at once and reaches the other clients through the relay.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, WebFlags webFlags = null)
         {
-            if (propertiesToSet == null) return false;
-            return Room.Merge(CustomProperties, propertiesToSet, expectedProperties);
+            if (propertiesToSet == null || !Room.Merge(CustomProperties, propertiesToSet, expectedProperties)) return false;
+            if (Room != null) Photon.Pun.PhotonNetwork.SendProperties(Room, ActorNumber, propertiesToSet);
+            return true;
         }
     }
 
@@ -89,20 +95,27 @@ namespace Photon.Realtime
 
         internal Player AddPlayer(int actorNumber, string nickName, bool isLocal)
         {
-            var player = new Player(actorNumber, nickName, isLocal);
+            var player = new Player(actorNumber, nickName, isLocal) { Room = this };
             _players[actorNumber] = player;
             if (isLocal) LocalActorNumber = actorNumber;
             return player;
         }
 
+        internal void RemovePlayer(int actorNumber) => _players.Remove(actorNumber);
+
+        /// <summary>The master client is the player with the lowest actor number present.</summary>
+        internal void UpdateMaster() => MasterClientId = _players.Count > 0 ? _players.Keys.First() : 0;
+
         internal Player GetPlayer(int actorNumber) => _players.TryGetValue(actorNumber, out Player p) ? p : null;
 
         /// <summary>Merges the given properties into the room's (a null value removes the key).
-        /// With expectedProperties, nothing is set unless every expected value matches.</summary>
+        /// With expectedProperties, nothing is set unless every expected value matches. In a shared
+        /// room the change applies here at once and reaches the other clients through the relay.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, WebFlags webFlags = null)
         {
-            if (propertiesToSet == null) return false;
-            return Merge(CustomProperties, propertiesToSet, expectedProperties);
+            if (propertiesToSet == null || !Merge(CustomProperties, propertiesToSet, expectedProperties)) return false;
+            Photon.Pun.PhotonNetwork.SendProperties(this, 0, propertiesToSet);
+            return true;
         }
 
         internal static bool Merge(Hashtable target, Hashtable changes, Hashtable expected)

@@ -24,6 +24,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(Step);
+            Photon.Pun.PhotonNetwork.Dispatch();
             foreach (MonoBehaviour b in Behaviours.ToArray())
                 if (b.isActiveAndEnabled && Awoken.Contains(b) && Started.Add(b)) Send(b, "Start");
             SendAll("FixedUpdate");

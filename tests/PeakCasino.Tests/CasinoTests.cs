@@ -1,0 +1,21 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace PeakCasino.Tests
+{
+    public class CasinoTests
+    {
+        [Fact]
+        public void AirportGetsTheWholeCasinoAndAnOpenGrate()
+        {
+            string log = World.Airport();
+            Assert.Contains("[Gate] Durchgang ueber 'Airport' aufgebaut.", log);
+            Assert.Contains("[Builder] Casino 'Vanilla' steht: 12 Teile, 3 Muenz-Spots, 8/8 Spiele.", log);
+            Assert.Contains("[Npc] 20 NPCs im Casino.", log);
+            Assert.DoesNotContain("Prefabs fehlen", log);
+            Assert.NotNull(GameObject.Find("PeakCasino/Games"));
+            Assert.Contains(GameWorld.Find("Carpet"), l => l.StartsWith("PeakCasino/"));
+        }
+    }
+}
