@@ -18,7 +18,6 @@ namespace Photon.Pun
         private static Room _room;
         private static RelayClient _relay;
         private static RelayServer _server;
-        private static int _serverPort;
         private static int _lastViewId;
         private static readonly Dictionary<int, PhotonView> Views = new Dictionary<int, PhotonView>();
         private static Player _offlinePlayer = new Player(-1, null, true);
@@ -60,10 +59,17 @@ namespace Photon.Pun
         public static bool JoinRelayRoom(int port, string nickName, bool serve)
         {
             LeaveRoom();
-            if (serve && (_server == null || _serverPort != port))
+            if (serve && _server == null)
             {
-                _server = RelayServer.Open(port);
-                _serverPort = port;
+                try
+                {
+                    _server = RelayServer.Open(port);
+                }
+                catch (System.Net.Sockets.SocketException e)
+                {
+                    Debug.LogError("The room relay cannot listen on 127.0.0.1:" + port + ": " + e.Message);
+                    return false;
+                }
             }
             RelayClient relay = RelayClient.Join(port, nickName, TimeSpan.FromSeconds(10));
             if (relay == null)

@@ -17,5 +17,17 @@ namespace PeakCasino.Tests
             Assert.NotNull(GameObject.Find("PeakCasino/Games"));
             Assert.Contains(GameWorld.Find("Carpet"), l => l.StartsWith("PeakCasino/"));
         }
+
+        [Fact]
+        public void WithAirportRemixedItsOwnLayoutWaitsForItsRoot()
+        {
+            using var host = new HostProcess("Tester", "--airport-remixed");
+            host.Send("scene Airport");
+            host.Send("wait 35");
+            host.WaitFor(l => l.Contains("[Builder] Casino 'AirportRemixed' steht: 12 Teile, 3 Muenz-Spots, 8/8 Spiele."), 0, 60);
+            Assert.Contains("Airport Remixed: ja.", host.Output);
+            Assert.DoesNotContain("meldet sich nicht", host.Output);
+            Assert.Contains("[Npc] 20 NPCs im Casino.", host.Output);
+        }
     }
 }
