@@ -42,9 +42,9 @@ internal static class InteractionRange
         try
         {
             Interaction inst = Interaction.instance;
-            // Returns before _extended changes, so the next Report or Forget tries the switch
-            // again.
-            if (inst == null) return;
+            // An extension ends with the instance it was made on (a scene change destroys it), so a
+            // new instance starts from its own value; the next Report or Forget tries the switch again.
+            if (inst == null) { _extended = false; return; }
             bool want = NearTables.Count > 0;
             // Acts only on a change of state, so _original is taken once per extension and never
             // overwritten with the extended value.
