@@ -489,7 +489,9 @@ namespace PeakCasino.Games.Slots
             yield return new WaitForSeconds(0.35f);
 
             string msg = Games.Slots.Localization.Loc.T(OutcomeTable.MessageKey(outcome));
-            int prize = PayoutFor(outcome);
+            // The payout worked out when the spin began: on the jackpot machine PayoutFor(Jackpot)
+            // would now read the pot already reset to its seed.
+            int prize = LastPayout;
             if (MessageText != null)
                 MessageText.text = prize > 0 ? Games.Slots.Localization.Loc.T("result.payout", msg, prize) : msg;
             PlayResultSound(outcome);
