@@ -20,10 +20,24 @@ namespace PeakCasino.Tests
         private readonly string _folder;
         private readonly List<string> _lines = new List<string>();
 
-        public HostProcess(string nickName, params string[] arguments)
+        public HostProcess(string nickName, params string[] arguments) : this(nickName, null, arguments)
+        {
+        }
+
+        /// <summary>The host with this text as the plug-in's config file in its working folder, as a
+        /// user who edited it before starting (e.g. "[Tables]\nBettingSeconds = 5").</summary>
+        public static HostProcess WithConfig(string nickName, string config, params string[] arguments)
+            => new HostProcess(nickName, config, arguments);
+
+        private HostProcess(string nickName, string config, string[] arguments)
         {
             _folder = Path.Combine(Path.GetTempPath(), "peakcasino-host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_folder);
+            if (config != null)
+            {
+                Directory.CreateDirectory(Path.Combine(_folder, "BepInEx", "config"));
+                File.WriteAllText(Path.Combine(_folder, "BepInEx", "config", "com.evvivo.peakcasino.cfg"), config);
+            }
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 WorkingDirectory = _folder,
