@@ -81,6 +81,8 @@ public static class GameWorld
         if (scene == "Title")
         {
             PhotonNetwork.LeaveRoom();
+            // A run ends at the title: the next one starts with empty hands.
+            Player.localPlayer = null;
             new GameObject("TitleMenu");
             return;
         }
@@ -143,7 +145,10 @@ public static class GameWorld
         Character character = body.AddComponent<Character>();
         character.isLocal = true;
         Character.localCharacter = character;
-        body.AddComponent<Player>();
+        // The player's items go with it from scene to scene, as in the game.
+        ItemSlot[] carried = Player.localPlayer?.itemSlots;
+        Player player = body.AddComponent<Player>();
+        for (int i = 0; carried != null && i < carried.Length; i++) player.itemSlots[i].prefab = carried[i].prefab;
         body.AddComponent<CharacterInput>();
         body.transform.position = new Vector3(0f, AirportFloorY, 100f);
 
