@@ -74,7 +74,7 @@ namespace BepInEx.Bootstrap
                 {
                     var holder = new GameObject(metadata.Name);
                     UnityEngine.Object.DontDestroyOnLoad(holder);
-                    PluginInfos[metadata.GUID].Instance = (BaseUnityPlugin)holder.AddComponent(type);
+                    holder.AddComponent(type);
                 }
                 catch (Exception e)
                 {

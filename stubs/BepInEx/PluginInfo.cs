@@ -10,8 +10,5 @@ namespace BepInEx
         }
 
         public BepInPlugin Metadata { get; }
-
-        /// <summary>The plug-in's component; null for a plug-in the host only registers.</summary>
-        public BaseUnityPlugin Instance { get; internal set; }
     }
 }

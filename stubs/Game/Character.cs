@@ -52,11 +52,10 @@ public class CharacterItems : MonoBehaviour
     }
 }
 
-/// <summary>The game samples the player's movement and buttons every frame.</summary>
+/// <summary>The game samples the player's movement every frame.</summary>
 public class CharacterInput : MonoBehaviour
 {
     public Vector2 movementInput;
-    public bool interactIsPressed;
 
     private void Update() => Sample();
 
@@ -65,13 +64,11 @@ public class CharacterInput : MonoBehaviour
     {
         movementInput = new Vector2((Input.GetKey(KeyCode.D) ? 1f : 0f) - (Input.GetKey(KeyCode.A) ? 1f : 0f),
                                     (Input.GetKey(KeyCode.W) ? 1f : 0f) - (Input.GetKey(KeyCode.S) ? 1f : 0f));
-        interactIsPressed = Input.GetKey(KeyCode.E);
     }
 
     public void ResetInput()
     {
         movementInput = Vector2.zero;
-        interactIsPressed = false;
     }
 }
 

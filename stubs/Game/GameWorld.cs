@@ -15,7 +15,6 @@ using UnityEngine.SceneManagement;
 
 public static class GameWorld
 {
-    public const string AirportPath = "Map/BL_Airport/Main Meshes/Airport";
     private const float AirportFloorY = 0f;
 
     private static string _nickName = "Player";
@@ -67,7 +66,6 @@ public static class GameWorld
         {
             var go = new GameObject(name) { hideFlags = HideFlags.HideAndDontSave };
             Item item = go.AddComponent<Item>();
-            item.itemID = id;
             item.displayName = display;
             go.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             _items.itemLookup[id++] = item;

@@ -34,7 +34,6 @@ public class ItemSlot
 
 public class Item : MonoBehaviour
 {
-    public ushort itemID;
     /// <summary>The name the game shows for the item.</summary>
     public string displayName;
     /// <summary>The last push that ApplyForceRPC gave the item.</summary>

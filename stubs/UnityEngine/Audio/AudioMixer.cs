@@ -39,14 +39,6 @@ namespace UnityEngine.Audio
 
         /// <summary>False when the mixer exposes no parameter of that name.</summary>
         public bool GetFloat(string name, out float value) => _exposed.TryGetValue(name, out value);
-
-        /// <summary>False when the mixer exposes no parameter of that name.</summary>
-        public bool SetFloat(string name, float value)
-        {
-            if (!_exposed.ContainsKey(name)) return false;
-            _exposed[name] = value;
-            return true;
-        }
     }
 
     public sealed class AudioMixerGroup : Object

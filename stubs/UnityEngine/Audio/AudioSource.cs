@@ -57,7 +57,6 @@ namespace UnityEngine
         private bool _playing;
         private float _startedAt;
         private float _offset;
-        private float _oneShotsUntil;
 
         public AudioClip clip { get; set; }
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
@@ -76,9 +75,6 @@ namespace UnityEngine
         /// <summary>Whether the clip started by Play has not yet run out (or loops).</summary>
         private bool ClipRunning
             => _playing && clip != null && (loop || _offset + (Time.time - _startedAt) < clip.length);
-
-        /// <summary>True while a clip started by Play or a one-shot has not run out on Time.time.</summary>
-        public bool isPlaying => ClipRunning || Time.time < _oneShotsUntil;
 
         /// <summary>Playback position in seconds.</summary>
         public float time
@@ -112,13 +108,11 @@ namespace UnityEngine
         {
             _playing = false;
             _offset = 0f;
-            _oneShotsUntil = 0f;
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip == null || !isActiveAndEnabled) return;
-            _oneShotsUntil = Mathf.Max(_oneShotsUntil, Time.time + clip.length);
             Record(clip, volume * volumeScale);
         }
 

@@ -24,13 +24,7 @@ namespace UnityEngine
             AddComponentInternal(typeof(Transform));
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         public Transform transform => (Transform)Components[0];
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => _activeSelf;
@@ -76,8 +70,6 @@ namespace UnityEngine
         internal void RemoveComponent(Component c) => Components.Remove(c);
 
         public T GetComponent<T>() => Components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => Components.FirstOrDefault(type.IsInstanceOfType);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => Components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);

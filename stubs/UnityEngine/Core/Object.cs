@@ -118,8 +118,6 @@ namespace UnityEngine
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.InstanceID).FirstOrDefault();
 
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-
         /// <summary>Live objects in the world whose GameObject is active (assets and inactive left out).</summary>
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object
             => Live.OfType<T>().Where(InWorld).OrderBy(o => o.GetInstanceID()).ToArray();

@@ -110,7 +110,6 @@ namespace UnityEngine
         /// <summary>Integers are kept as floats, as the engine does.</summary>
         public void SetInt(string name, int value) => _floats[name] = value;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : default;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
 
@@ -119,7 +118,6 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 
         public void SetOverrideTag(string tag, string val) => _tags[tag] = val;
-        public string GetTag(string tag, bool searchFallbacks) => _tags.TryGetValue(tag, out string v) ? v : "";
 
         protected internal override Object CloneObject()
         {
@@ -136,9 +134,7 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : default;
 
         internal void CopyTo(MaterialPropertyBlock to)
         {

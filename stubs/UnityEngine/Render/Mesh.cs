@@ -22,7 +22,6 @@ namespace UnityEngine
         private T[] Read<T>(T[] data) => isReadable ? (T[])data.Clone() : new T[0];
 
         public Vector3[] vertices { get => Read(_vertices); set => _vertices = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => Read(_normals); set => _normals = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => Read(_uv); set => _uv = (Vector2[])value.Clone(); }
 
         /// <summary>All sub-meshes' triangles; setting makes one sub-mesh of them.</summary>

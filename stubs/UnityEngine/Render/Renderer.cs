@@ -12,7 +12,6 @@ namespace UnityEngine
         /// <summary>Blocks given by SetPropertyBlock, by material index (-1: the whole renderer).</summary>
         private Dictionary<int, MaterialPropertyBlock> _blocks = new Dictionary<int, MaterialPropertyBlock>();
 
-        public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public Material sharedMaterial
@@ -53,14 +52,6 @@ namespace UnityEngine
             var copy = new MaterialPropertyBlock();
             properties.CopyTo(copy);
             _blocks[materialIndex] = copy;
-        }
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, -1);
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
-        {
-            if (_blocks.TryGetValue(materialIndex, out MaterialPropertyBlock block)) block.CopyTo(properties);
-            else new MaterialPropertyBlock().CopyTo(properties);
         }
 
         internal override void OnCloned()

@@ -42,7 +42,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => _pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => _pixels[Index(x, y)];
 
         public void SetPixels32(Color32[] colors)
         {
