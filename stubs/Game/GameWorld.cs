@@ -56,8 +56,7 @@ public static class GameWorld
     private static void MakeAssets()
     {
         if (_mixer != null) return;
-        _mixer = AudioMixer.Create("Master", new[] { "Master", "Master/SFX", "Master/Music" },
-            new Dictionary<string, float> { ["MasterVolume"] = 0f, ["SFXVolume"] = 0f, ["MusicVolume"] = 0f });
+        _mixer = AudioMixer.Create("Master", new[] { "Master", "Master/SFX" }, new Dictionary<string, float> { ["SFXVolume"] = 0f });
         new StaticReferences { name = "StaticReferences", masterMixerGroup = _mixer.FindMatchingGroups("Master")[0] };
         TMP_FontAsset.Create("DarumaDropOne-Regular SDF");
         _items = new ItemDatabase { name = "ItemDatabase" };
@@ -67,7 +66,6 @@ public static class GameWorld
             var go = new GameObject(name) { hideFlags = HideFlags.HideAndDontSave };
             Item item = go.AddComponent<Item>();
             item.displayName = display;
-            go.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             _items.itemLookup[id++] = item;
         }
     }

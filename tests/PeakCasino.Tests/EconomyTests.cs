@@ -45,6 +45,15 @@ namespace PeakCasino.Tests
             Assert.True(NpcDialog.IsOpen);
         }
 
+        /// <summary>Buys the shop's first offer at the desk and walks off from the dialog.</summary>
+        private static void BuyFirstOffer()
+        {
+            OpenDesk();
+            GameWorld.Key(KeyCode.Alpha2);
+            GameWorld.Key(KeyCode.Alpha1);
+            GameWorld.Key(KeyCode.Escape);
+        }
+
         /// <summary>Sets the chip balance as a win or a loss at a game would.</summary>
         private static void ChipsTo(int chips)
         {
@@ -195,10 +204,7 @@ namespace PeakCasino.Tests
         {
             Casino();
             ChipsTo(100);
-            OpenDesk();
-            GameWorld.Key(KeyCode.Alpha2);
-            GameWorld.Key(KeyCode.Alpha1);
-            GameWorld.Key(KeyCode.Escape);
+            BuyFirstOffer();
             GameWorld.Pickup("Marshmallow(Clone)");
             // One more marshmallow, found at the airport rather than bought.
             PhotonNetwork.InstantiateItemRoom("Marshmallow", GameWorld.Me.Center, Quaternion.identity, true);
@@ -222,10 +228,7 @@ namespace PeakCasino.Tests
         {
             Casino();
             ChipsTo(100);
-            OpenDesk();
-            GameWorld.Key(KeyCode.Alpha2);
-            GameWorld.Key(KeyCode.Alpha1);
-            GameWorld.Key(KeyCode.Escape);
+            BuyFirstOffer();
             GameWorld.LoadScene("Title");
             GameWorld.LoadScene("Airport");
             PhotonNetwork.InstantiateItemRoom("Marshmallow", GameWorld.Me.Center, Quaternion.identity, true);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BepInEx.Configuration;
@@ -321,67 +319,34 @@ namespace PeakCasino.Tests
         [Fact]
         public void EditedSettingsTakeEffectWhenTheProgramStartsAgain()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "peakcasino-settings-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
+            const string config = "[Logging]\nLogLevel = Debug\n[Audio]\nVolume = 2\nAttractVolume = 0\n[Visuals]\nPeakShader = false\n"
+                + "[Tables]\nBettingSeconds = 7\nTurnSeconds = 6\nMaxChipsPerRound = 2\n";
+            using HostProcess host = HostProcess.WithConfig("Tester", config);
+            var script = new List<string>
             {
-                RunHost(folder, "quit");
-                string cfg = Path.Combine(folder, "BepInEx", "config", Plugin.PluginGuid + ".cfg");
-                string text = File.ReadAllText(cfg);
-                foreach ((string key, string value) in new[] { ("LogLevel", "Debug"), ("Volume", "2"), ("AttractVolume", "0"),
-                             ("PeakShader", "false"), ("BettingSeconds", "7"), ("TurnSeconds", "6"), ("MaxChipsPerRound", "2") })
-                    text = Regex.Replace(text, "^" + key + " = .*$", key + " = " + value, RegexOptions.Multiline);
-                File.WriteAllText(cfg, text);
-
-                var script = new List<string>
-                {
-                    "scene Airport", "wait 35",
-                    "goto -6.4 0 132", "goto 0 0 132.5", "goto 7.5 0 144", "sounds",
-                    "goto CashierCage", "use CashierCage", "key Alpha1", "key Escape",
-                    "goto Spot_Bet_Red", "use Spot_Bet_Red", "texts", "use Spot_Bet_Red", "use Spot_Bet_Red",
-                };
-                for (int i = 0; i < 120; i++) script.AddRange(new[] { "wait 0.25", "texts" });
-                script.Add("quit");
-                string output = RunHost(folder, string.Join("\n", script));
-
-                Assert.Contains("[Animator]", output);                                   // LogLevel = Debug
-                Assert.Contains("PeakCasino_Coin vol=1.6 at PeakCasino_Audio -> SFX", output); // Volume = 2
-                Assert.DoesNotContain("PEAK-Vorlage", output);                           // PeakShader = false
-                Assert.Contains("RED: BET LIMIT REACHED", output);                       // MaxChipsPerRound = 2
-                int[] betting = Regex.Matches(output, @"PeakCasino_Roulette_1006/MessageText: BETS OPEN  (\d+)s")
-                    .Select(m => int.Parse(m.Groups[1].Value)).ToArray();
-                Assert.NotEmpty(betting);
-                Assert.InRange(betting.Max(), 1, 7);                                     // BettingSeconds = 7
-                int[] turns = Regex.Matches(output, @"PeakCasino_Blackjack_Table_1007/MessageText: .*: CARDS=HIT .* (\d+)s")
-                    .Select(m => int.Parse(m.Groups[1].Value)).ToArray();
-                Assert.NotEmpty(turns);
-                Assert.InRange(turns.Max(), 1, 6);                                       // TurnSeconds = 6
-            }
-            finally
-            {
-                try { Directory.Delete(folder, true); }
-                catch (IOException) { }
-            }
-        }
-
-        /// <summary>Runs the host program in the folder with the commands on its standard input and
-        /// returns what it printed.</summary>
-        private static string RunHost(string folder, string commands)
-        {
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                WorkingDirectory = folder,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
+                "scene Airport", "wait 35",
+                "goto -6.4 0 132", "goto 0 0 132.5", "goto 7.5 0 144", "sounds",
+                "goto CashierCage", "use CashierCage", "key Alpha1", "key Escape",
+                "goto Spot_Bet_Red", "use Spot_Bet_Red", "texts", "use Spot_Bet_Red", "use Spot_Bet_Red",
             };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            using Process host = Process.Start(start);
-            host.StandardInput.WriteLine(commands);
-            host.StandardInput.Close();
-            var read = host.StandardOutput.ReadToEndAsync();
-            if (!host.WaitForExit(60000)) host.Kill(entireProcessTree: true);
-            return read.Result;
+            for (int i = 0; i < 120; i++) script.AddRange(new[] { "wait 0.25", "texts" });
+            script.Add("quit");
+            foreach (string command in script) host.Send(command);
+            host.WaitFor(l => l == "> quit", 0, 60);
+            string output = host.Output;
+
+            Assert.Contains("[Animator]", output);                                   // LogLevel = Debug
+            Assert.Contains("PeakCasino_Coin vol=1.6 at PeakCasino_Audio -> SFX", output); // Volume = 2
+            Assert.DoesNotContain("PEAK-Vorlage", output);                           // PeakShader = false
+            Assert.Contains("RED: BET LIMIT REACHED", output);                       // MaxChipsPerRound = 2
+            int[] betting = Regex.Matches(output, @"PeakCasino_Roulette_1006/MessageText: BETS OPEN  (\d+)s")
+                .Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.NotEmpty(betting);
+            Assert.InRange(betting.Max(), 1, 7);                                     // BettingSeconds = 7
+            int[] turns = Regex.Matches(output, @"PeakCasino_Blackjack_Table_1007/MessageText: .*: CARDS=HIT .* (\d+)s")
+                .Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.NotEmpty(turns);
+            Assert.InRange(turns.Max(), 1, 6);                                       // TurnSeconds = 6
         }
 
         // ------------------------------------------------------------------ dialog patches
