@@ -189,6 +189,7 @@ namespace PeakCasino.Tests
             GameWorld.Goto("Seat_1_Bet");
             Wallet.AddChips(1);
             int before = Wallet.Chips;
+            Assert.Equal($"SEAT OF {patrons[0].Name.ToUpperInvariant()}: BET 1 CHIP (1 CHIPS)", GameWorld.Look("Seat_1_Bet"));
             string took = World.Capture(() => GameWorld.Use("Seat_1_Bet"));
             Assert.Contains($"[Blackjack/Npc] Tisch {table.Id}: echter Einsatz auf Platz 1 - {patrons[0].Name} macht Platz.", took);
             Assert.False(patrons[0].Playing);

@@ -107,16 +107,15 @@ namespace PeakCasino.Tests
             level.Value = CasinoLogLevel.Debug;
             try
             {
-                // The player takes the first patron's seat (the second one's is 0.8 m away): the
-                // other opens the round.
-                Vector3 seat = patrons[0].SeatPos + (patrons[0].SeatPos - patrons[1].SeatPos).normalized * 0.3f;
+                // The player takes the first patron's seat: the other stays and opens the round.
                 string came = World.Capture(() =>
                 {
-                    GameWorld.Goto(seat);
+                    GameWorld.Goto(patrons[0].SeatPos);
                     Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Betting, 10f));
                 });
                 Assert.Contains("[Roulette/Npc] Tisch 1006: Patron eroeffnet die Runde.", came);
                 Assert.Contains($"[Roulette/Npc] Tisch 1006: {patrons[0].Name} macht Platz.", came);
+                Assert.DoesNotContain($"{patrons[1].Name} macht Platz.", came);
                 Assert.False(patrons[0].Playing);
                 Assert.True(patrons[1].Playing);
 

@@ -62,7 +62,7 @@ public class SeatSpot : MonoBehaviour, IInteractibleConstant
             return reason == "interact.bet.taken" ? Loc.T(reason, seat.Name.ToUpperInvariant())
                  : reason == "interact.bet.poor" ? Loc.T(reason, chip)
                  : Loc.T(reason);
-        if (seat.Chips <= 0) return Loc.T("interact.bet", chip);
+        if (seat.Chips <= 0 || seat.Actor != BlackjackNet.LocalActor) return Loc.T("interact.bet", chip);
         // seat.Chips counts chips, so 3 chips at value 10 show a stake of 30.
         return Loc.T("interact.bet.more", chip, seat.Chips * chip);
     }
