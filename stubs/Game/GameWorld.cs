@@ -306,10 +306,13 @@ public static class GameWorld
         return line;
     }
 
-    public static void Key(KeyCode key)
+    /// <summary>Presses the key for one frame; then the cursor's state and the character's sampled movement input.</summary>
+    public static string Key(KeyCode key)
     {
         Input.Press(key);
         Engine.Frame();
+        string input = Me != null ? Me.GetComponent<CharacterInput>().movementInput.ToString() : "none";
+        return $"cursor {Cursor.lockState}, {(Cursor.visible ? "visible" : "hidden")}; input {input}";
     }
 
     public static void Click(float x, float y)
@@ -333,7 +336,12 @@ public static class GameWorld
             .Where(t => t.name.Contains(part, StringComparison.OrdinalIgnoreCase))
             .Select(t => $"{PathOf(t)} at {t.position}");
 
-    public static IEnumerable<string> Sounds() => AudioSource.TakePlayed().Select(s => s.ToString());
+    /// <summary>The clips started since last asked, then each looping source playing now at its volume now.</summary>
+    public static IEnumerable<string> Sounds()
+        => AudioSource.TakePlayed().Select(s => s.ToString()).Concat(
+            UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.InstanceID)
+                .Where(s => s.loop && s.isPlaying && s.isActiveAndEnabled)
+                .Select(s => "playing " + s.Sounding(s.clip, s.volume, PathOf(s.transform))));
 
     public static IEnumerable<string> Items()
     {

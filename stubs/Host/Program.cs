@@ -52,7 +52,7 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "use": Console.WriteLine(GameWorld.Use(rest)); break;
             case "look": Console.WriteLine(GameWorld.Look(rest)); break;
-            case "key": GameWorld.Key(Enum.Parse<KeyCode>(rest, true)); break;
+            case "key": Console.WriteLine(GameWorld.Key(Enum.Parse<KeyCode>(rest, true))); break;
             case "click":
                 string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 GameWorld.Click(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));

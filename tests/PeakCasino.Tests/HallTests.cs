@@ -243,13 +243,13 @@ namespace PeakCasino.Tests
                 GameWorld.Wait(7f);
 
                 // The idle melody of a machine nobody plays: 0.1 x Volume x AttractVolume.
-                AudioSource melody = GameObject.Find("PeakCasino/Games/PeakCasinoSlots_Machine_1004_Diamond/AmbientAudio").GetComponent<AudioSource>();
+                const string melody = "playing PeakCasinoSlots_Attract vol={0} at PeakCasino/Games/PeakCasinoSlots_Machine_1004_Diamond/AmbientAudio -> SFX";
                 attract.Value = 2f;
                 GameWorld.Wait(1f);
-                Assert.Equal(0.2f, melody.volume, 3);
+                Assert.Contains(string.Format(melody, 0.2), GameWorld.Sounds());
                 attract.Value = 0f;
                 GameWorld.Wait(1f);
-                Assert.Equal(0f, melody.volume, 3);
+                Assert.Contains(string.Format(melody, 0), GameWorld.Sounds());
 
                 // Outside the layout's audio zone every source of the hall is muted, inside again not.
                 AudioSource[] sources = GameObject.Find("PeakCasino").GetComponentsInChildren<AudioSource>(true);
@@ -319,7 +319,7 @@ namespace PeakCasino.Tests
         [Fact]
         public void EditedSettingsTakeEffectWhenTheProgramStartsAgain()
         {
-            const string config = "[Logging]\nLogLevel = Debug\n[Audio]\nVolume = 2\nAttractVolume = 0\n[Visuals]\nPeakShader = false\n"
+            const string config = "[Logging]\nLogLevel = Debug\n[Audio]\nVolume = 2\nAttractVolume = 0.5\n[Visuals]\nPeakShader = false\n"
                 + "[Tables]\nBettingSeconds = 7\nTurnSeconds = 6\nMaxChipsPerRound = 2\n";
             using HostProcess host = HostProcess.WithConfig("Tester", config);
             var script = new List<string>
@@ -337,6 +337,7 @@ namespace PeakCasino.Tests
 
             Assert.Contains("[Animator]", output);                                   // LogLevel = Debug
             Assert.Contains("PeakCasino_Coin vol=1.6 at PeakCasino_Audio -> SFX", output); // Volume = 2
+            Assert.Contains("playing PeakCasinoSlots_Attract vol=0.1 at PeakCasino/Games/PeakCasinoSlots_Machine_1004_Diamond/AmbientAudio", output); // AttractVolume = 0.5
             Assert.DoesNotContain("PEAK-Vorlage", output);                           // PeakShader = false
             Assert.Contains("RED: BET LIMIT REACHED", output);                       // MaxChipsPerRound = 2
             int[] betting = Regex.Matches(output, @"PeakCasino_Roulette_1006/MessageText: BETS OPEN  (\d+)s")
@@ -355,26 +356,19 @@ namespace PeakCasino.Tests
         public void WhileADialogIsOpenTheCursorIsFreeAndInputIsNotSampled()
         {
             World.Airport();
-            CharacterInput input = GameWorld.Me.GetComponent<CharacterInput>();
             GameWorld.Goto("CashierCage");
             GameWorld.Use("CashierCage");
             try
             {
                 Assert.True(NpcDialog.IsOpen);
-                GameWorld.Key(KeyCode.W);
-                Assert.Equal(CursorLockMode.None, Cursor.lockState);
-                Assert.True(Cursor.visible);
-                Assert.Equal(Vector2.zero, input.movementInput);
+                Assert.Equal("cursor None, visible; input (0.00, 0.00)", GameWorld.Key(KeyCode.W));
             }
             finally
             {
                 GameWorld.Key(KeyCode.Escape);
             }
             Assert.False(NpcDialog.IsOpen);
-            GameWorld.Key(KeyCode.W);
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
-            Assert.False(Cursor.visible);
-            Assert.Equal(new Vector2(0f, 1f), input.movementInput);
+            Assert.Equal("cursor Locked, hidden; input (0.00, 1.00)", GameWorld.Key(KeyCode.W));
         }
 
         // ------------------------------------------------------------------ interaction range

@@ -47,68 +47,35 @@ namespace UnityEngine
         }
 
         private float _volume = 1f;
-        private float _pitch = 1f;
-        private float _spatialBlend;
-        private float _dopplerLevel = 1f;
-        private float _spread;
-        private readonly AnimationCurve[] _curves = new AnimationCurve[4];
-
-        // Playback clock of Play(): _offset seconds into the clip at Time.time == _startedAt.
-        private bool _playing;
-        private float _startedAt;
-        private float _offset;
 
         public AudioClip clip { get; set; }
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
-        public float pitch { get => _pitch; set => _pitch = Mathf.Clamp(value, -3f, 3f); }
+        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool mute { get; set; }
-        public float spatialBlend { get => _spatialBlend; set => _spatialBlend = Mathf.Clamp01(value); }
+        public float spatialBlend { get; set; }
         public AudioRolloffMode rolloffMode { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public float dopplerLevel { get => _dopplerLevel; set => _dopplerLevel = Mathf.Clamp(value, 0f, 5f); }
-        public float spread { get => _spread; set => _spread = Mathf.Clamp(value, 0f, 360f); }
+        public float dopplerLevel { get; set; } = 1f;
+        public float spread { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public float time { get; set; }
 
-        /// <summary>Whether the clip started by Play has not yet run out (or loops).</summary>
-        private bool ClipRunning
-            => _playing && clip != null && (loop || _offset + (Time.time - _startedAt) < clip.length);
+        /// <summary>Started by Play and not stopped since (nothing sounds, so no clip runs out).</summary>
+        public bool isPlaying { get; private set; }
 
-        /// <summary>Playback position in seconds.</summary>
-        public float time
-        {
-            get
-            {
-                if (!ClipRunning) return _playing ? 0f : _offset;
-                float position = _offset + (Time.time - _startedAt);
-                return loop && clip.length > 0f ? position % clip.length : position;
-            }
-            set
-            {
-                _offset = clip != null ? Mathf.Clamp(value, 0f, clip.length) : Mathf.Max(0f, value);
-                _startedAt = Time.time;
-            }
-        }
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
 
-        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => _curves[(int)type] = curve;
-
-        /// <summary>Starts the clip from the set time (from the start when it was already running).</summary>
         public void Play()
         {
             if (clip == null || !isActiveAndEnabled) return;
-            if (ClipRunning) _offset = 0f;
-            _playing = true;
-            _startedAt = Time.time;
+            isPlaying = true;
             Record(clip, volume);
         }
 
-        public void Stop()
-        {
-            _playing = false;
-            _offset = 0f;
-        }
+        public void Stop() => isPlaying = false;
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
@@ -116,10 +83,13 @@ namespace UnityEngine
             Record(clip, volume * volumeScale);
         }
 
-        private void Record(AudioClip played, float effectiveVolume)
+        private void Record(AudioClip played, float effectiveVolume) => Played.Add(Sounding(played, effectiveVolume, gameObject.name));
+
+        /// <summary>The clip as this source sounds it at that volume, under the given source name (host-facing).</summary>
+        public PlayedSound Sounding(AudioClip played, float effectiveVolume, string source)
         {
             Audio.AudioMixerGroup group = outputAudioMixerGroup;
-            Played.Add(new PlayedSound(played.name, effectiveVolume, gameObject.name, mute, group != null ? group.name : null));
+            return new PlayedSound(played.name, effectiveVolume, source, mute, group != null ? group.name : null);
         }
     }
 }
