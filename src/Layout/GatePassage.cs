@@ -22,6 +22,7 @@ namespace PeakCasino.Layout
         private readonly Collider[] _hits = new Collider[256];
         private readonly HashSet<Collider> _ignored = new HashSet<Collider>();
         private readonly HashSet<Collider> _now = new HashSet<Collider>();
+        private readonly List<Collider> _left = new List<Collider>();
 
         /// <summary>
         /// Makes the passage for the airport collider: a floor slab under the zone and a wall at
@@ -58,9 +59,11 @@ namespace PeakCasino.Layout
                 _now.Add(c);
                 if (_ignored.Add(c)) Physics.IgnoreCollision(c, _airport, true);
             }
-            foreach (Collider c in new List<Collider>(_ignored))
+            _left.Clear();
+            foreach (Collider c in _ignored)
+                if (!_now.Contains(c)) _left.Add(c);
+            foreach (Collider c in _left)
             {
-                if (_now.Contains(c)) continue;
                 _ignored.Remove(c);
                 if (c != null) Physics.IgnoreCollision(c, _airport, false);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Configuration;
 using PeakCasino.Economy;
 using PeakCasino.Games.Blackjack;
 using PeakCasino.Npcs;
@@ -47,7 +46,7 @@ namespace PeakCasino.Tests
             Assert.Equal(BlackjackTable.TableState.Betting, table.State);
             Assert.Equal($"SEAT OF {me}: ADD 1 CHIPS  (YOU: 1)", GameWorld.Look("Seat_2_Bet"));
             Assert.Equal($"HAND OF {me}: NOT YOUR TURN", GameWorld.Look("Seat_2_Hand"));
-            int open = (int)Setting("BettingSeconds", 15f).Value;
+            int open = (int)World.Setting("Tables", "BettingSeconds", 15f).Value;
             Assert.Equal($"BETS OPEN  {open}s", table.MessageText.text);
             GameWorld.Wait(2f);
             Assert.Equal($"BETS OPEN  {open - 2}s", table.MessageText.text);
@@ -55,7 +54,7 @@ namespace PeakCasino.Tests
             // The deal: two cards to the seat and the dealer, the hole card face down.
             table.ApplyDeal(seed);
             Assert.Equal("DEALING...", table.MessageText.text);
-            Assert.True(WaitUntil(() => table.IsMyTurn(Seat), 5f));
+            Assert.True(World.WaitUntil(() => table.IsMyTurn(Seat), 5f));
             Assert.Equal(Cards(shoe, 0, 2), table.Seats[Seat].Cards);
             Assert.Equal(Cards(shoe, 1, 3), table.DealerCards);
             Transform[] dealt = Children(table.DealerHand);
@@ -63,7 +62,7 @@ namespace PeakCasino.Tests
             Assert.True(dealt[0].up.y > 0.9f && dealt[1].up.y < -0.9f);
             Assert.Equal($"DEALER: DEALER SHOWS {BlackjackRules.ValueText(Cards(shoe, 1))}", GameWorld.Look("DealerSpot"));
             string two = BlackjackRules.ValueText(Cards(shoe, 0, 2));
-            int turn = (int)Setting("TurnSeconds", 20f).Value;
+            int turn = (int)World.Setting("Tables", "TurnSeconds", 20f).Value;
             GameWorld.Wait(0.1f);
             Assert.Equal($"{me}: CARDS=HIT  CHIPS=STAND  SHOE=DOUBLE  {turn}s", table.MessageText.text);
             Assert.Equal($"SEAT OF {me}: STAND  (YOU HAVE {two})", GameWorld.Look("Seat_2_Bet"));
@@ -71,14 +70,14 @@ namespace PeakCasino.Tests
 
             // Hit at the hand; with three cards the shoe no longer doubles.
             Assert.Equal($"HAND OF {me}: HIT  (YOU HAVE {two})", GameWorld.Use("Seat_2_Hand"));
-            Assert.True(WaitUntil(() => table.IsMyTurn(Seat), 2f));
+            Assert.True(World.WaitUntil(() => table.IsMyTurn(Seat), 2f));
             Assert.Equal(Cards(shoe, 0, 2, 4), table.Seats[Seat].Cards);
             Assert.Equal("DEALING SHOE: NOT YOUR TURN (not interactible now)", GameWorld.Use("ShoeInteract"));
             Assert.Equal(3, table.Seats[Seat].Cards.Count);
 
             // Stand at the seat: the dealer reveals and draws to 17, the win pays twice the stake.
             Assert.Equal($"SEAT OF {me}: STAND  (YOU HAVE {BlackjackRules.ValueText(Cards(shoe, 0, 2, 4))})", GameWorld.Use("Seat_2_Bet"));
-            Assert.True(WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
+            Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
             Assert.Equal(Dealer(shoe, 1, 3, 5), table.DealerCards);
             Assert.True(table.DealerCards.Count > 2 && BlackjackRules.HandValue(table.DealerCards) >= 17);
             Assert.True(table.HoleRevealed && Children(table.DealerHand)[1].up.y > 0.9f);
@@ -88,7 +87,7 @@ namespace PeakCasino.Tests
             Assert.Equal($"{me} +1 CHIPS", table.MessageText.text);
 
             // Then the table clears and waits for bets again.
-            Assert.True(WaitUntil(() => table.State == BlackjackTable.TableState.Idle, 9f));
+            Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Idle, 9f));
             Assert.Equal("PLACE YOUR BETS  -  CHIP = 1", table.MessageText.text);
             Assert.False(table.Seats[Seat].Occupied);
             GameWorld.Wait(0.1f);
@@ -118,7 +117,7 @@ namespace PeakCasino.Tests
             Wallet.AddChips(1);
             GameWorld.Use("Seat_2_Bet");
             table.ApplyDeal(seed);
-            Assert.True(WaitUntil(() => table.IsMyTurn(Seat), 5f));
+            Assert.True(World.WaitUntil(() => table.IsMyTurn(Seat), 5f));
             Assert.Equal("DEALING SHOE: NOT ENOUGH CHIPS (1 NEEDED)", GameWorld.Use("ShoeInteract"));
             Assert.Contains(GameWorld.Gui(), l => l.EndsWith(": Not enough chips (1 needed)"));
             Assert.True(table.IsMyTurn(Seat));
@@ -129,10 +128,10 @@ namespace PeakCasino.Tests
             Wallet.AddChips(1);
             Assert.Equal("DEALING SHOE: DOUBLE DOWN  (+1 CHIPS)", GameWorld.Use("ShoeInteract"));
             Assert.Equal(0, Wallet.Chips);
-            Assert.True(WaitUntil(() => table.State != BlackjackTable.TableState.Playing, 3f));
+            Assert.True(World.WaitUntil(() => table.State != BlackjackTable.TableState.Playing, 3f));
             Assert.Equal(Cards(shoe, 0, 2, 4), table.Seats[Seat].Cards);
             Assert.Equal(2, table.Seats[Seat].Chips);
-            Assert.True(WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
+            Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
             Assert.Equal(4, Wallet.Chips);
             Assert.Contains(GameWorld.Gui(), l => l.EndsWith(": WIN! +4 CHIPS"));
             Assert.Equal($"{BlackjackNet.LocalName.ToUpperInvariant()} +2 CHIPS", table.MessageText.text);
@@ -151,9 +150,9 @@ namespace PeakCasino.Tests
             int before = Wallet.Chips;
             GameWorld.Use("Seat_2_Bet");
             table.ApplyDeal(seed);
-            Assert.True(WaitUntil(() => table.IsMyTurn(Seat), 5f));
+            Assert.True(World.WaitUntil(() => table.IsMyTurn(Seat), 5f));
 
-            float turn = Setting("TurnSeconds", 20f).Value;
+            float turn = World.Setting("Tables", "TurnSeconds", 20f).Value;
             string log = World.Capture(() =>
             {
                 GameWorld.Wait(turn - 0.5f);
@@ -163,7 +162,7 @@ namespace PeakCasino.Tests
             });
             Assert.Contains($"[Blackjack/Action] {BlackjackNet.LocalName}: Stand (Hand {BlackjackRules.ValueText(table.Seats[Seat].Cards)}).", log);
             Assert.Equal(2, table.Seats[Seat].Cards.Count);
-            Assert.True(WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
+            Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Result, 10f));
             Assert.Equal(before - 1, Wallet.Chips);
             Assert.Equal($"{BlackjackNet.LocalName.ToUpperInvariant()} -1 CHIPS", table.MessageText.text);
         }
@@ -180,7 +179,7 @@ namespace PeakCasino.Tests
 
             // A player nearby, near no seat: the patrons open a round and both bet.
             GameWorld.Goto(table.transform.TransformPoint(new Vector3(0f, 0f, 5f)));
-            Assert.True(WaitUntil(() => table.Seats[1].Chips > 0 && table.Seats[3].Chips > 0, 40f));
+            Assert.True(World.WaitUntil(() => table.Seats[1].Chips > 0 && table.Seats[3].Chips > 0, 40f));
             Assert.Equal(patrons[0].Name, table.Seats[1].Name);
             Assert.Equal(patrons[1].Name, table.Seats[3].Name);
             Assert.Equal(BlackjackTable.NpcActor(1), table.Seats[3].Actor);
@@ -197,33 +196,25 @@ namespace PeakCasino.Tests
             Assert.Equal(BlackjackNet.LocalActor, table.Seats[1].Actor);
             Assert.Equal(1, table.Seats[1].Chips);
 
-            // The countdown deals; the other patron plays his own turn, thinking aloud.
+            // The deal, with no blackjack anywhere: the player stands, then the other patron plays
+            // his own turn, thinking aloud.
+            int seed = SeedFor(s => !new[] { Cards(s, 0, 3), Cards(s, 1, 4), Cards(s, 2, 5) }.Any(BlackjackRules.IsBlackjack));
             string played = World.Capture(() =>
             {
-                Assert.True(WaitUntil(() => table.State > BlackjackTable.TableState.Dealing, 25f));
-                Assert.All(new[] { 1, 3 }, s => Assert.Equal(2, table.Seats[s].Cards.Count));
-                Assert.Equal(2, table.DealerCards.Count);
-                if (table.IsMyTurn(1)) GameWorld.Use("Seat_1_Bet");
-                if (WaitUntil(() => table.TurnSeat == 3 || table.State >= BlackjackTable.TableState.DealerTurn, 25f) && table.TurnSeat == 3)
-                {
-                    GameWorld.Wait(0.1f);
-                    Assert.Contains(GameWorld.Texts(), l => l.Contains($"Npc_{patrons[1].Name}/Bubble/Text: ") && l.Contains(">...<"));
-                }
-                Assert.True(WaitUntil(() => table.State == BlackjackTable.TableState.Result, 30f));
+                table.ApplyDeal(seed);
+                Assert.True(World.WaitUntil(() => table.IsMyTurn(1), 5f));
+                GameWorld.Use("Seat_1_Bet");
+                Assert.True(World.WaitUntil(() => table.TurnSeat == 3, 5f));
+                GameWorld.Wait(0.1f);
+                Assert.Contains(GameWorld.Texts(), l => l.Contains($"Npc_{patrons[1].Name}/Bubble/Text: ") && l.Contains(">...<"));
+                Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Result, 30f));
             });
-            bool juno = !BlackjackRules.IsBlackjack(table.DealerCards) && !BlackjackRules.IsBlackjack(table.Seats[3].Cards.Take(2).ToList());
-            Assert.Equal(juno, played.Contains($"[Blackjack/Action] {patrons[1].Name}: "));
+            Assert.Contains($"[Blackjack/Action] {patrons[1].Name}: ", played);
 
-            // Settled by the rules for the hands dealt; the dealer stood on 17 or more if anyone
-            // was still in.
-            bool anyoneIn = false;
+            // Settled by the rules for the hands dealt; the dealer stood on 17 or more.
             foreach (int s in new[] { 1, 3 })
-            {
-                var cards = table.Seats[s].Cards;
-                Assert.Equal(BlackjackRules.Outcome(cards, table.DealerCards), table.Seats[s].Outcome);
-                anyoneIn |= !BlackjackRules.IsBust(cards) && !BlackjackRules.IsBlackjack(cards);
-            }
-            if (anyoneIn) Assert.True(BlackjackRules.HandValue(table.DealerCards) >= 17);
+                Assert.Equal(BlackjackRules.Outcome(table.Seats[s].Cards, table.DealerCards), table.Seats[s].Outcome);
+            Assert.True(BlackjackRules.HandValue(table.DealerCards) >= 17);
             Assert.Equal(before - 1 + BlackjackRules.Payout(table.Seats[1].Outcome, 1), Wallet.Chips);
         }
 
@@ -307,22 +298,7 @@ namespace PeakCasino.Tests
         private static BlackjackTable Airport()
         {
             World.Airport();
-            GameWorld.Language(LocalizedText.Language.English);
             return BlackjackTable.Registry.Values.Single(t => t != null);
-        }
-
-        /// <summary>The plug-in's own entry of a table setting (Bind hands back the bound entry).</summary>
-        private static ConfigEntry<T> Setting<T>(string key, T fallback)
-            => UnityEngine.Object.FindFirstObjectByType<Plugin>().Config.Bind("Tables", key, fallback, "");
-
-        private static bool WaitUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0f; t < seconds; t += Engine.Step)
-            {
-                if (done()) return true;
-                Engine.Frame();
-            }
-            return done();
         }
 
         /// <summary>The first deal seed whose shoe gives the wanted cards.</summary>

@@ -1,4 +1,3 @@
-using PeakCasino.Layout;
 using UnityEngine;
 using Xunit;
 
@@ -16,21 +15,8 @@ namespace PeakCasino.Tests
         [Fact]
         public void PassageLetsCollidersInTheZoneIgnoreTheAirportUntilTheyLeave()
         {
-            World.Boot();
-            GameWorld.LoadScene("Title");
-            var map = new GameObject("Map");
-            var bl = new GameObject("BL_Airport");
-            bl.transform.SetParent(map.transform, false);
-            var meshes = new GameObject("Main Meshes");
-            meshes.transform.SetParent(bl.transform, false);
-            var airport = new GameObject("Airport");
-            airport.transform.SetParent(meshes.transform, false);
-            var mesh = new Mesh { vertices = new[] { new Vector3(-50, 0, 0), new Vector3(50, 0, 0), new Vector3(0, 0, 200) }, triangles = new[] { 0, 1, 2 } };
-            mesh.UploadMeshData(true);
-            var airportCollider = airport.AddComponent<MeshCollider>();
-            airportCollider.sharedMesh = mesh;
-
-            Assert.True(VanillaGate.Open());
+            World.Airport();
+            Collider airportCollider = GameObject.Find("Map/BL_Airport/Main Meshes/Airport").GetComponent<MeshCollider>();
             Collider inside = Body("Inside", new Vector3(-6f, 1f, 122.9f));
             Collider outside = Body("Outside", new Vector3(-6f, 1f, 110f));
             GameWorld.Wait(0.1f);

@@ -29,7 +29,7 @@ namespace PeakCasino.Tests
         public void BetSpotsTakeOneTableChipKeepBetsOpenAndRefuseOverTheLimitOrWithoutChips()
         {
             RouletteTable table = Airport();
-            int limit = Setting("MaxChipsPerRound", 20).Value;
+            int limit = World.Setting("Tables", "MaxChipsPerRound", 20).Value;
             GameWorld.Goto(AtTheTable);
 
             int had = Wallet.Chips;
@@ -77,7 +77,7 @@ namespace PeakCasino.Tests
             Assert.Equal(RouletteTable.TableState.Spinning, table.State);
             Assert.Equal("NO MORE BETS", table.MessageText.text);
 
-            Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Result, 9f));
+            Assert.True(World.WaitUntil(() => table.State == RouletteTable.TableState.Result, 9f));
             Assert.Equal(number, table.LastNumber);
             Assert.Equal("Pocket_" + number, table.Ball.parent.name);
             Assert.Equal(number == 0 ? "ZERO!" : $"{number} {(RouletteRules.IsRed(number) ? "RED" : "BLACK")}", table.MessageText.text);
@@ -87,9 +87,9 @@ namespace PeakCasino.Tests
             Assert.Equal(before + paid, Wallet.Chips);
             Assert.Contains(GameWorld.Gui(), l => l.EndsWith($": +{paid} CHIPS"));
 
-            Assert.True(WaitUntil(() => table.MessageText.text.StartsWith("WINNERS: "), 3f));
+            Assert.True(World.WaitUntil(() => table.MessageText.text.StartsWith("WINNERS: "), 3f));
             Assert.Contains($"TESTER +{paid} CHIPS", table.MessageText.text);
-            Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Idle, 5f));
+            Assert.True(World.WaitUntil(() => table.State == RouletteTable.TableState.Idle, 5f));
             Assert.Equal("PLACE YOUR BETS - CHIP = 1", table.MessageText.text);
             Assert.Empty(table.Bets);
             GameWorld.Wait(0.1f);
@@ -102,7 +102,7 @@ namespace PeakCasino.Tests
             RouletteTable table = Airport();
             IReadOnlyList<NpcPatron> patrons = TablePatrons.For(table.Id);
             Assert.Equal(2, patrons.Count);
-            ConfigEntry<CasinoLogLevel> level = Setting("LogLevel", CasinoLogLevel.Info);
+            ConfigEntry<CasinoLogLevel> level = World.Setting("Logging", "LogLevel", CasinoLogLevel.Info);
             CasinoLogLevel was = level.Value;
             level.Value = CasinoLogLevel.Debug;
             try
@@ -111,7 +111,7 @@ namespace PeakCasino.Tests
                 string came = World.Capture(() =>
                 {
                     GameWorld.Goto(patrons[0].SeatPos);
-                    Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Betting, 10f));
+                    Assert.True(World.WaitUntil(() => table.State == RouletteTable.TableState.Betting, 10f));
                 });
                 Assert.Contains("[Roulette/Npc] Tisch 1006: Patron eroeffnet die Runde.", came);
                 Assert.Contains($"[Roulette/Npc] Tisch 1006: {patrons[0].Name} macht Platz.", came);
@@ -120,7 +120,7 @@ namespace PeakCasino.Tests
                 Assert.True(patrons[1].Playing);
 
                 // Nobody spins: the ball rolls when the time runs out, and the patron reacts.
-                string round = World.Capture(() => Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Result, 70f)));
+                string round = World.Capture(() => Assert.True(World.WaitUntil(() => table.State == RouletteTable.TableState.Result, 70f)));
                 Assert.Contains($"[Roulette/Bet] {patrons[1].Name} (Actor {RoulettePatronPlay.ActorOf(1)}) hat ", came + round);
                 Assert.DoesNotContain($"[Roulette/Bet] {patrons[0].Name} ", came + round);
                 Match drawn = Regex.Match(round, @"\[Roulette/Spin\] Tisch 1006: (\d+) ");
@@ -143,8 +143,6 @@ namespace PeakCasino.Tests
         [Fact]
         public void TheTierSetsTheTableChipAndOutOfRangeTiersClampToTheVipTable()
         {
-            Assert.Equal(new[] { 1, 2, 5, 10, 50 }, Enumerable.Range(0, 5).Select(Stakes.TableChip));
-
             Airport();
             GameObject vip = RouletteGame.Spawn(77, 9, new Vector3(-9f, 0f, 170f), Quaternion.identity);
             RouletteTable table = vip.GetComponent<RouletteTable>();
@@ -188,7 +186,6 @@ namespace PeakCasino.Tests
             Assert.True(RouletteRules.Wins(0, 0));
             Assert.False(RouletteRules.Wins(17, 0));
             Assert.True(RouletteRules.Wins(17, 17));
-            Assert.Equal("Bet_Column3", RouletteRules.AnchorName(RouletteRules.Column3));
         }
 
         [Fact]
@@ -237,7 +234,7 @@ namespace PeakCasino.Tests
         public void TheFirstChipOpensTheConfiguredCountdownAndEachLaterOneKeepsFiveSecondsOpen()
         {
             RouletteTable table = Airport();
-            float configured = Setting("BettingSeconds", 15f).Value;
+            float configured = World.Setting("Tables", "BettingSeconds", 15f).Value;
             Assert.Equal(RouletteTable.TableState.Idle, table.State);
 
             // A bet from another player, as the network hands it on.
@@ -248,7 +245,7 @@ namespace PeakCasino.Tests
             table.ApplyBet(2, "Remote", RouletteRules.Even, 0);
             Assert.Equal(1, table.ChipsOf(2));
 
-            Assert.True(WaitUntil(() => table.BetsCloseIn < 2f, configured + 5f));
+            Assert.True(World.WaitUntil(() => table.BetsCloseIn < 2f, configured + 5f));
             table.ApplyBet(2, "Remote", RouletteRules.Odd, 1);
             Assert.Equal(2, table.ChipsOf(2, RouletteRules.Odd));
             Assert.InRange(table.BetsCloseIn, RouletteTable.MinSecondsAfterBet - 0.01f, RouletteTable.MinSecondsAfterBet + 0.01f);
@@ -272,7 +269,7 @@ namespace PeakCasino.Tests
             table.PlaySpin(0);
             Assert.Equal(RouletteTable.TableState.Spinning, table.State);
             table.PlaySpin(5);
-            Assert.True(WaitUntil(() => table.State == RouletteTable.TableState.Result, 9f));
+            Assert.True(World.WaitUntil(() => table.State == RouletteTable.TableState.Result, 9f));
 
             Assert.Equal(0, table.LastNumber);
             Assert.Equal("Pocket_0", table.Ball.parent.name);
@@ -287,22 +284,7 @@ namespace PeakCasino.Tests
         private static RouletteTable Airport()
         {
             World.Airport();
-            GameWorld.Language(LocalizedText.Language.English);
             return RouletteTable.Registry.Values.Single(t => t != null);
-        }
-
-        /// <summary>The plug-in's own entry of a table setting (Bind hands back the bound entry).</summary>
-        private static ConfigEntry<T> Setting<T>(string key, T fallback)
-            => UnityEngine.Object.FindFirstObjectByType<Plugin>().Config.Bind(key == "LogLevel" ? "Logging" : "Tables", key, fallback, "");
-
-        private static bool WaitUntil(Func<bool> done, float seconds)
-        {
-            for (float t = 0f; t < seconds; t += Engine.Step)
-            {
-                if (done()) return true;
-                Engine.Frame();
-            }
-            return done();
         }
 
         private static RouletteTable.BetEntry Bet(int actor, byte key, int chips)

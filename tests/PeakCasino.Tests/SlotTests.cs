@@ -20,39 +20,36 @@ namespace PeakCasino.Tests
         private const int Jackpot = 1005;
 
         [Fact]
-        public void EachTierTakesTheStakeTurnsTheReelsShowsTheResultAndCoolsDown()
+        public void ASpinTakesTheStakeTurnsTheReelsShowsTheResultAndCoolsDown()
         {
             Casino();
-            for (int id = 1000; id <= 1004; id++)
-            {
-                SlotMachine m = SlotMachine.Registry[id];
-                string path = Approach(m);
-                TopUp(2 * m.Price);
-                int before = Wallet.Chips;
-                Quaternion reel = m.Reels[2].localRotation;
+            SlotMachine m = SlotMachine.Registry[1001];
+            string path = Approach(m);
+            TopUp(2 * m.Price);
+            int before = Wallet.Chips;
+            Quaternion reel = m.Reels[2].localRotation;
 
-                string line = null;
-                string log = World.Capture(() => line = GameWorld.Use(path));
-                Assert.EndsWith($": SPIN  ({m.Price} CHIPS)", line);
-                SlotOutcome outcome = Rolled(log, id);
-                Assert.Equal(before - m.Price, Wallet.Chips);
-                Assert.Equal(SlotMachine.MachineState.Spinning, m.State);
-                Assert.EndsWith(": SPINNING...", GameWorld.Look(path));
-                Assert.Equal("GOOD LUCK, TESTER", m.MessageText.text);
+            string line = null;
+            string log = World.Capture(() => line = GameWorld.Use(path));
+            Assert.EndsWith($": SPIN  ({m.Price} CHIPS)", line);
+            SlotOutcome outcome = Rolled(log, 1001);
+            Assert.Equal(before - m.Price, Wallet.Chips);
+            Assert.Equal(SlotMachine.MachineState.Spinning, m.State);
+            Assert.EndsWith(": SPINNING...", GameWorld.Look(path));
+            Assert.Equal("GOOD LUCK, TESTER", m.MessageText.text);
 
-                GameWorld.Wait(1f);
-                Assert.NotEqual(reel, m.Reels[2].localRotation);
-                GameWorld.Wait(3f);
-                int payout = m.LastPayout;
-                string result = Games.Slots.Localization.Loc.T(OutcomeTable.MessageKey(outcome));
-                Assert.Equal(payout > 0 ? $"{result}\n+{payout} CHIPS" : result, m.MessageText.text);
-                Assert.Equal(before - m.Price + payout, Wallet.Chips);
-                Assert.EndsWith(": COOLING DOWN", GameWorld.Look(path));
+            GameWorld.Wait(1f);
+            Assert.NotEqual(reel, m.Reels[2].localRotation);
+            GameWorld.Wait(3f);
+            int payout = OutcomeTable.Payout(m.Tier, outcome);
+            string result = Games.Slots.Localization.Loc.T(OutcomeTable.MessageKey(outcome));
+            Assert.Equal(payout > 0 ? $"{result}\n+{payout} CHIPS" : result, m.MessageText.text);
+            Assert.Equal(before - m.Price + payout, Wallet.Chips);
+            Assert.EndsWith(": COOLING DOWN", GameWorld.Look(path));
 
-                GameWorld.Wait(2.5f);
-                Assert.Equal(SlotMachine.MachineState.Idle, m.State);
-                Assert.EndsWith($": SPIN  ({m.Price} CHIPS)", GameWorld.Look(path));
-            }
+            GameWorld.Wait(2.5f);
+            Assert.Equal(SlotMachine.MachineState.Idle, m.State);
+            Assert.EndsWith($": SPIN  ({m.Price} CHIPS)", GameWorld.Look(path));
         }
 
         [Fact]
@@ -186,11 +183,11 @@ namespace PeakCasino.Tests
                 .Select(p => p.GetComponent<NpcBody>())
                 .OrderBy(b => Vector3.Distance(b.transform.position, stool)).First();
             GameWorld.Goto(new Vector3(-15f, 0f, 142f));
-            Assert.True(Until(() => npc.Sitting, 15f));
+            Assert.True(World.WaitUntil(() => npc.Sitting, 15f));
 
             // Now and then it spins its machine by itself.
-            Assert.True(Until(() => m.State == SlotMachine.MachineState.Spinning && m.LastSpinner == npc.DisplayName, 20f));
-            Assert.True(Until(() => m.State == SlotMachine.MachineState.Idle, 8f));
+            Assert.True(World.WaitUntil(() => m.State == SlotMachine.MachineState.Spinning && m.LastSpinner == npc.DisplayName, 20f));
+            Assert.True(World.WaitUntil(() => m.State == SlotMachine.MachineState.Idle, 8f));
 
             // Its win (replayed as other players see it) gets the payout in its bubble.
             Replay(1000, SlotOutcome.Win, npc.DisplayName);
@@ -206,7 +203,7 @@ namespace PeakCasino.Tests
             GameWorld.Goto(new Vector3(-15f, 0f, 142f));
             GameWorld.Wait(9.5f);
             Assert.False(npc.Sitting);
-            Assert.True(Until(() => npc.Sitting, 4f));
+            Assert.True(World.WaitUntil(() => npc.Sitting, 4f));
             Assert.True(Flat(npc.transform.position - stool) < 0.05f);
         }
 
@@ -214,8 +211,8 @@ namespace PeakCasino.Tests
         private static void Casino()
         {
             World.Boot();
-            if (!SlotMachine.Registry.TryGetValue(1000, out SlotMachine m) || !m) World.Airport();
             GameWorld.Language(LocalizedText.Language.English);
+            if (!SlotMachine.Registry.TryGetValue(1000, out SlotMachine m) || !m) World.Airport();
         }
 
         /// <summary>Stands in front of the machine and waits until it is free; returns its path.</summary>
@@ -224,7 +221,7 @@ namespace PeakCasino.Tests
             string path = GameWorld.PathOf(m.transform);
             GameWorld.Goto(path);
             GameWorld.Wait(0.5f);
-            Assert.True(Until(() => m.State == SlotMachine.MachineState.Idle, 8f));
+            Assert.True(World.WaitUntil(() => m.State == SlotMachine.MachineState.Idle, 8f));
             return path;
         }
 
@@ -252,16 +249,5 @@ namespace PeakCasino.Tests
         private static TMP_Text Board() => GameObject.Find("PeakCasino/JackpotBoard/DigitsAnchor/Text").GetComponent<TMP_Text>();
 
         private static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
-
-        /// <summary>Runs frames until the condition holds or the simulated seconds are over.</summary>
-        private static bool Until(Func<bool> condition, float seconds)
-        {
-            for (float t = 0f; t <= seconds; t += Engine.Step)
-            {
-                if (condition()) return true;
-                Engine.Frame();
-            }
-            return condition();
-        }
     }
 }

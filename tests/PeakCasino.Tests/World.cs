@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using BepInEx.Configuration;
 using UnityEngine;
 
 namespace PeakCasino.Tests
@@ -29,16 +30,32 @@ namespace PeakCasino.Tests
             return writer.ToString();
         }
 
-        /// <summary>Loads the Airport and waits until the casino is built.</summary>
+        /// <summary>Loads the Airport in English and waits until the casino is built.</summary>
         public static string Airport()
         {
             Boot();
+            GameWorld.Language(LocalizedText.Language.English);
             return Capture(() =>
             {
                 GameWorld.LoadScene("Title");
                 GameWorld.LoadScene("Airport");
                 GameWorld.Wait(35f);
             });
+        }
+
+        /// <summary>The plug-in's own entry of that setting (Bind hands back the bound entry).</summary>
+        public static ConfigEntry<T> Setting<T>(string section, string key, T fallback)
+            => UnityEngine.Object.FindFirstObjectByType<Plugin>().Config.Bind(section, key, fallback, "");
+
+        /// <summary>Runs frames until the condition holds or the simulated seconds are over.</summary>
+        public static bool WaitUntil(Func<bool> done, float seconds)
+        {
+            for (float t = 0f; t < seconds; t += Engine.Step)
+            {
+                if (done()) return true;
+                Engine.Frame();
+            }
+            return done();
         }
     }
 }
