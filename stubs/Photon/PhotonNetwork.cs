@@ -198,8 +198,8 @@ namespace Photon.Pun
         /// <summary>Whether an RPC of this view goes through the shared room (a room item's view in a shared room).</summary>
         internal static bool Shares(PhotonView view) => _relay != null && view.ViewID != 0;
 
-        internal static void SendRpc(PhotonView view, string methodName, RpcTarget target, object[] parameters)
-            => _relay.SendRpc(view.ViewID, methodName, target, parameters);
+        internal static void SendRpc(PhotonView view, string methodName, object[] parameters)
+            => _relay.SendRpc(view.ViewID, methodName, parameters);
 
         /// <summary>An RPC from another client (or via the relay from this one) for the copy with that ViewID.</summary>
         internal static void ReceiveRpc(int viewId, string methodName, object[] parameters)

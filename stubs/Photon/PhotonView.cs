@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN's Photon.Pun.PhotonView, RpcTarget and PunRPC as the game uses them;
-// plain: an RPC that includes the local client calls the marked methods on its GameObject at once; in a
-// shared room a room item's RPC also reaches the other clients' copies through the relay.
+// plain: an RPC calls the marked methods on its GameObject at once; in a shared room a room item's
+// RPC also reaches the other clients' copies through the relay.
 using System;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -14,15 +14,11 @@ namespace Photon.Pun
     {
     }
 
+    /// <summary>The one target the plug-in sends to: every client, the sender included, buffered
+    /// for players who join later.</summary>
     public enum RpcTarget
     {
-        All,
-        Others,
-        MasterClient,
-        AllBuffered,
-        OthersBuffered,
-        AllViaServer,
-        AllBufferedViaServer
+        AllBuffered
     }
 
     public class PhotonView : MonoBehaviour
@@ -31,12 +27,9 @@ namespace Photon.Pun
         /// room does not share (every view of a solo room).</summary>
         public int ViewID { get; internal set; }
 
-        /// <summary>Calls the [PunRPC] method of that name on every component of this GameObject
-        /// when the target includes the local client (the only one in a solo room). In a shared room
-        /// the copies of the other clients that the target names get it through the relay: All and
-        /// the buffered targets run here at once and there when the relay forwards them (buffered
-        /// ones also for players who join later), ViaServer ones run here too only when the relay
-        /// sends them back, MasterClient runs only on the master.</summary>
+        /// <summary>Calls the [PunRPC] method of that name on every component of this GameObject at
+        /// once (the local client is the only one in a solo room). In a shared room the other
+        /// clients' copies get it when the relay forwards it, and so do players who join later.</summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
             if (!PhotonNetwork.InRoom)
@@ -45,16 +38,8 @@ namespace Photon.Pun
                 return;
             }
             parameters ??= Array.Empty<object>();
-            bool shared = PhotonNetwork.Shares(this);
-            bool local = target switch
-            {
-                RpcTarget.Others or RpcTarget.OthersBuffered => false,
-                RpcTarget.MasterClient => PhotonNetwork.IsMasterClient,
-                RpcTarget.AllViaServer or RpcTarget.AllBufferedViaServer => !shared,
-                _ => true
-            };
-            if (shared && !(target == RpcTarget.MasterClient && local)) PhotonNetwork.SendRpc(this, methodName, target, parameters);
-            if (local) Execute(methodName, parameters);
+            if (PhotonNetwork.Shares(this)) PhotonNetwork.SendRpc(this, methodName, parameters);
+            Execute(methodName, parameters);
         }
 
         internal void Execute(string methodName, object[] parameters)

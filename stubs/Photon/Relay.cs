@@ -19,7 +19,7 @@ namespace Photon.Pun
     /// <summary>
     /// Messages on the wire: a frame is a 4-byte length, then a type byte and its body. From a
     /// client: Hello(nick), Props(actor or 0 for the room, table), Event(code, receivers, targets,
-    /// content), Spawn(prefab, position, rotation, view id), Rpc(view id, method, target, args).
+    /// content), Spawn(prefab, position, rotation, view id), Rpc(view id, method, args).
     /// From the relay: Welcome(actor, room name, clock, players, room properties), Joined(actor,
     /// nick), Left(actor), and the client messages forwarded with the sender's actor after the type.
     /// </summary>
@@ -291,17 +291,9 @@ namespace Photon.Pun
                         foreach (Peer p in others) Send(p, forward);
                         break;
                     case Wire.Rpc:
-                        r.ReadInt32();
-                        r.ReadString();
-                        var rpcTarget = (RpcTarget)r.ReadByte();
-                        if (rpcTarget is RpcTarget.AllBuffered or RpcTarget.OthersBuffered or RpcTarget.AllBufferedViaServer) _buffered.Add(forward);
-                        IEnumerable<Peer> rpcTo = rpcTarget switch
-                        {
-                            RpcTarget.MasterClient => master == from ? Array.Empty<Peer>() : new[] { master },
-                            RpcTarget.AllViaServer or RpcTarget.AllBufferedViaServer => _peers.Values,
-                            _ => others
-                        };
-                        foreach (Peer p in rpcTo.ToList()) Send(p, forward);
+                        // Every RPC is AllBuffered: the sender ran it already.
+                        _buffered.Add(forward);
+                        foreach (Peer p in others) Send(p, forward);
                         break;
                 }
             }
@@ -425,12 +417,11 @@ namespace Photon.Pun
                 w.Write(viewId);
             }));
 
-        public void SendRpc(int viewId, string methodName, RpcTarget target, object[] parameters)
+        public void SendRpc(int viewId, string methodName, object[] parameters)
             => Send(Wire.Build(Wire.Rpc, w =>
             {
                 w.Write(viewId);
                 w.Write(methodName);
-                w.Write((byte)target);
                 Wire.Write(w, parameters);
             }));
 
@@ -512,7 +503,6 @@ namespace Photon.Pun
                     r.ReadInt32();
                     int viewId = r.ReadInt32();
                     string methodName = r.ReadString();
-                    r.ReadByte();
                     object[] parameters = Wire.Read(r) as object[] ?? Array.Empty<object>();
                     return () => PhotonNetwork.ReceiveRpc(viewId, methodName, parameters);
                 }
