@@ -38,9 +38,6 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>Called on the copy after Instantiate; types with other mutable state copy it here.</summary>
-        internal virtual void OnCloned() { }
-
         internal override void DestroyNow()
         {
             base.DestroyNow();

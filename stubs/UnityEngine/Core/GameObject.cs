@@ -194,7 +194,6 @@ namespace UnityEngine
                     }
                 }
             }
-            c.OnCloned();
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Material, Shader and MaterialPropertyBlock, and the
-// UnityEngine.Rendering enums they take (the game's engine); plain, properties, keywords, tags and
-// the render queue are kept in tables. Nothing is drawn.
+// UnityEngine.Rendering enums they take (the game's engine); plain, a material's properties, keywords,
+// tags and render queue are kept in tables. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -127,21 +127,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Per-renderer overrides; a renderer keeps a copy of the block it is given.</summary>
+    /// <summary>Per-renderer overrides; nothing reads them back, so a block keeps nothing.</summary>
     public sealed class MaterialPropertyBlock
     {
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-
-        public void SetFloat(string name, float value) => _floats[name] = value;
-        public void SetColor(string name, Color value) => _colors[name] = value;
-
-        internal void CopyTo(MaterialPropertyBlock to)
-        {
-            to._floats.Clear();
-            to._colors.Clear();
-            foreach (KeyValuePair<string, float> p in _floats) to._floats[p.Key] = p.Value;
-            foreach (KeyValuePair<string, Color> p in _colors) to._colors[p.Key] = p.Value;
-        }
+        public void SetFloat(string name, float value) { }
+        public void SetColor(string name, Color value) { }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Renderer, MeshRenderer and SkinnedMeshRenderer (the game's engine);
-// plain, a renderer keeps its materials, property blocks and shadow mode, so the host program can read
-// what would be drawn, and has world bounds from its mesh. Nothing is drawn.
-using System.Collections.Generic;
+// plain, a renderer keeps its materials and shadow mode and has world bounds from its mesh; property
+// blocks are taken and not kept. Nothing is drawn.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -9,8 +8,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] _materials = new Material[0];
-        /// <summary>Blocks given by SetPropertyBlock, by material index (-1: the whole renderer).</summary>
-        private Dictionary<int, MaterialPropertyBlock> _blocks = new Dictionary<int, MaterialPropertyBlock>();
 
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
@@ -44,27 +41,10 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
+        /// <summary>Nothing is drawn, so the overrides are not kept.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
-        {
-            if (properties == null) { _blocks.Remove(materialIndex); return; }
-            var copy = new MaterialPropertyBlock();
-            properties.CopyTo(copy);
-            _blocks[materialIndex] = copy;
-        }
-
-        internal override void OnCloned()
-        {
-            var blocks = new Dictionary<int, MaterialPropertyBlock>();
-            foreach (KeyValuePair<int, MaterialPropertyBlock> p in _blocks)
-            {
-                var copy = new MaterialPropertyBlock();
-                p.Value.CopyTo(copy);
-                blocks[p.Key] = copy;
-            }
-            _blocks = blocks;
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { }
     }
 
     public sealed class MeshRenderer : Renderer
