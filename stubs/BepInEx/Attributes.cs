@@ -1,5 +1,5 @@
 // Stand-in for BepInEx's BepInEx.BepInPlugin and BepInEx.BepInDependency attributes (the game's
-// plug-in loader); plain data read by the stand-in chain loader.
+// plug-in loader); plain data: the stand-in chain loader reads BepInPlugin, nothing reads BepInDependency.
 using System;
 
 namespace BepInEx
@@ -22,7 +22,8 @@ namespace BepInEx
         public Version Version { get; }
     }
 
-    /// <summary>Names another plug-in that must (hard) or may (soft) be present; present ones load first.</summary>
+    /// <summary>Names another plug-in that must (hard) or may (soft) be present; the stand-in
+    /// chain loader neither orders nor checks dependencies.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
     public class BepInDependency : Attribute
     {
@@ -35,12 +36,6 @@ namespace BepInEx
 
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
-
-        public string DependencyGUID { get; }
-
-        public DependencyFlags Flags { get; }
     }
 }

@@ -1,14 +1,9 @@
-// Stand-in for BepInEx's BepInEx.PluginInfo (the game's plug-in loader): what the chain loader
-// knows of a loaded plug-in.
+// Stand-in for BepInEx's BepInEx.PluginInfo (the game's plug-in loader): the chain loader's entry
+// for a loaded plug-in; the plug-in only asks whether one is there, so it carries no data.
 namespace BepInEx
 {
     public class PluginInfo
     {
-        internal PluginInfo(BepInPlugin metadata)
-        {
-            Metadata = metadata;
-        }
-
-        public BepInPlugin Metadata { get; }
+        internal PluginInfo() { }
     }
 }
