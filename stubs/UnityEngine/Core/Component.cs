@@ -47,20 +47,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool _enabled = true;
+        public bool enabled { get; set; } = true;
 
-        public bool enabled
-        {
-            get => _enabled;
-            set
-            {
-                if (_enabled == value) return;
-                _enabled = value;
-                Engine.EnabledChanged(this, value);
-            }
-        }
-
-        public bool isActiveAndEnabled => _enabled && gameObject != null && gameObject.activeInHierarchy && !Destroyed;
+        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy && !Destroyed;
     }
 
     public class MonoBehaviour : Behaviour

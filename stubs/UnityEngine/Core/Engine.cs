@@ -1,5 +1,5 @@
 // Stand-in for the game engine's player loop (the game's engine, Unity): a fixed step of 1/30 s of
-// simulated time. Awake/OnEnable on adding, Start before the first Update, FixedUpdate, Update,
+// simulated time. Awake on adding, Start before the first Update, FixedUpdate, Update,
 // coroutines, LateUpdate, OnGUI, then pending destroys with OnDestroy. Also Time, scenes and layers.
 using System;
 using System.Collections;
@@ -87,7 +87,6 @@ namespace UnityEngine
         {
             if (!Awoken.Add(b)) return;
             Send(b, "Awake");
-            if (b.enabled && !b.Destroyed) Send(b, "OnEnable");
         }
 
         internal static void ActiveChanged(GameObject go, bool active)
@@ -96,23 +95,9 @@ namespace UnityEngine
             foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 if (active != b.gameObject.activeInHierarchy) continue;
-                if (active)
-                {
-                    if (!Awoken.Contains(b)) Wake(b);
-                    else if (b.enabled) Send(b, "OnEnable");
-                }
-                else if (Awoken.Contains(b))
-                {
-                    StopCoroutines(b, null);
-                    if (b.enabled) Send(b, "OnDisable");
-                }
+                if (active) Wake(b);
+                else if (Awoken.Contains(b)) StopCoroutines(b, null);
             }
-        }
-
-        internal static void EnabledChanged(Behaviour behaviour, bool enabled)
-        {
-            if (behaviour is MonoBehaviour b && Awoken.Contains(b) && b.gameObject.activeInHierarchy)
-                Send(b, enabled ? "OnEnable" : "OnDisable");
         }
 
         internal static void StartCoroutine(Coroutine co)
@@ -167,7 +152,7 @@ namespace UnityEngine
             else PendingDestroys.Add((obj, due));
         }
 
-        /// <summary>Destroys at once: OnDisable and OnDestroy for what was awake, children included.</summary>
+        /// <summary>Destroys at once: OnDestroy for what was awake, children included.</summary>
         internal static void DestroyObject(Object obj)
         {
             if (obj is GameObject go)
@@ -189,11 +174,7 @@ namespace UnityEngine
         private static void Retire(MonoBehaviour b)
         {
             StopCoroutines(b, null);
-            if (Awoken.Contains(b))
-            {
-                if (b.enabled && b.gameObject.activeInHierarchy) Send(b, "OnDisable");
-                Send(b, "OnDestroy");
-            }
+            if (Awoken.Contains(b)) Send(b, "OnDestroy");
             Behaviours.Remove(b);
             Awoken.Remove(b);
             Started.Remove(b);
