@@ -1,10 +1,10 @@
-// Stand-in for Unity's UnityEngine.RectTransform (the game's engine): the transform of a UI or text object,
-// with the size of its rectangle. Plain, nothing is laid out.
+// Stand-in for Unity's UnityEngine.RectTransform (the game's engine): the rectangle of a UI or text object,
+// which the plug-in only sizes. Plain, not a Transform here (nothing reads it as one); nothing is laid out.
 
 namespace UnityEngine
 {
-    public sealed class RectTransform : Transform
+    public sealed class RectTransform
     {
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        public Vector2 sizeDelta { get; set; }
     }
 }
