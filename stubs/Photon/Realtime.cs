@@ -57,11 +57,12 @@ namespace Photon.Realtime
         internal Room Room { get; set; }
 
         /// <summary>Merges the given properties into this player's (a null value removes the key).
-        /// With expectedProperties, nothing is set unless every expected value matches. In a shared
-        /// room the change applies here at once and reaches the other clients through the relay.</summary>
+        /// expectedProperties is not checked (the plug-in passes none). In a shared room the change
+        /// applies here at once and reaches the other clients through the relay.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, WebFlags webFlags = null)
         {
-            if (propertiesToSet == null || !Room.Merge(CustomProperties, propertiesToSet, expectedProperties)) return false;
+            if (propertiesToSet == null) return false;
+            Room.Merge(CustomProperties, propertiesToSet);
             if (Room != null) Photon.Pun.PhotonNetwork.SendProperties(Room, ActorNumber, propertiesToSet);
             return true;
         }
@@ -109,30 +110,23 @@ namespace Photon.Realtime
         internal Player GetPlayer(int actorNumber) => _players.TryGetValue(actorNumber, out Player p) ? p : null;
 
         /// <summary>Merges the given properties into the room's (a null value removes the key).
-        /// With expectedProperties, nothing is set unless every expected value matches. In a shared
-        /// room the change applies here at once and reaches the other clients through the relay.</summary>
+        /// expectedProperties is not checked (the plug-in passes none). In a shared room the change
+        /// applies here at once and reaches the other clients through the relay.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, WebFlags webFlags = null)
         {
-            if (propertiesToSet == null || !Merge(CustomProperties, propertiesToSet, expectedProperties)) return false;
+            if (propertiesToSet == null) return false;
+            Merge(CustomProperties, propertiesToSet);
             Photon.Pun.PhotonNetwork.SendProperties(this, 0, propertiesToSet);
             return true;
         }
 
-        internal static bool Merge(Hashtable target, Hashtable changes, Hashtable expected)
+        internal static void Merge(Hashtable target, Hashtable changes)
         {
-            if (expected != null)
-            {
-                foreach (KeyValuePair<object, object> kv in expected)
-                {
-                    if (!Equals(target[kv.Key], kv.Value)) return false;
-                }
-            }
             foreach (KeyValuePair<object, object> kv in changes)
             {
                 if (kv.Value == null) target.Remove(kv.Key);
                 else target[kv.Key] = kv.Value;
             }
-            return true;
         }
     }
 }

@@ -271,7 +271,7 @@ namespace Photon.Pun
                     case Wire.Props:
                         int actor = r.ReadInt32();
                         Hashtable target = actor == 0 ? _roomProperties : _peers.TryGetValue(actor, out Peer owner) ? owner.Properties : null;
-                        if (target != null) Room.Merge(target, Wire.ReadTable(r), null);
+                        if (target != null) Room.Merge(target, Wire.ReadTable(r));
                         foreach (Peer p in others) Send(p, forward);
                         break;
                     case Wire.Event:
@@ -372,9 +372,9 @@ namespace Photon.Pun
             {
                 int actor = r.ReadInt32();
                 Photon.Realtime.Player player = Room.AddPlayer(actor, r.ReadString(), actor == local);
-                Room.Merge(player.CustomProperties, Wire.ReadTable(r), null);
+                Room.Merge(player.CustomProperties, Wire.ReadTable(r));
             }
-            Room.Merge(Room.CustomProperties, Wire.ReadTable(r), null);
+            Room.Merge(Room.CustomProperties, Wire.ReadTable(r));
             Room.UpdateMaster();
             new Thread(Receive) { IsBackground = true, Name = "Room client" }.Start();
             return true;
@@ -476,7 +476,7 @@ namespace Photon.Pun
                     return () =>
                     {
                         Hashtable target = actor == 0 ? Room.CustomProperties : Room.GetPlayer(actor)?.CustomProperties;
-                        if (target != null) Room.Merge(target, changes, null);
+                        if (target != null) Room.Merge(target, changes);
                     };
                 }
                 case Wire.Event:
