@@ -11,14 +11,12 @@ public interface IInteractible
     void HoverEnter();
     void HoverExit();
     Vector3 Center();
-    Transform GetTransform();
     string GetInteractionText();
     string GetName();
 }
 
 public interface IInteractibleConstant : IInteractible
 {
-    bool holdOnFinish { get; }
     bool IsConstantlyInteractable(Character interactor);
     float GetInteractTime(Character interactor);
     void Interact_CastFinished(Character interactor);

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Light (the game's engine); plain, keeps colour and intensity so the
-// host program can read what would shine. Nothing lights.
+// Stand-in for Unity's UnityEngine.Light (the game's engine); plain, keeps colour and intensity, which
+// the plug-in reads back to pulse its lights. Nothing lights.
 namespace UnityEngine
 {
     public sealed class Light : Behaviour

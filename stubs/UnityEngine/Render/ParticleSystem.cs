@@ -1,13 +1,11 @@
 // Stand-in for Unity's UnityEngine.ParticleSystem and ParticleSystemRenderer (the game's engine); plain:
-// keeps its start colour, nothing emits.
+// nothing emits, and the start colour the plug-in sets is not kept (nothing reads it).
 
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
-        private MinMaxGradient _startColor = new MinMaxGradient(Color.white, Color.white);
-
-        public MainModule main => new MainModule(this);
+        public MainModule main => new MainModule();
 
         /// <summary>Starts the effect; nothing emits here.</summary>
         public void Play(bool withChildren)
@@ -16,23 +14,14 @@ namespace UnityEngine
 
         public struct MainModule
         {
-            private readonly ParticleSystem _system;
-
-            internal MainModule(ParticleSystem system) { _system = system; }
-
-            public MinMaxGradient startColor { get => _system._startColor; set => _system._startColor = value; }
+            public MinMaxGradient startColor { get; set; }
         }
 
         /// <summary>A colour picked at random between two colours for each particle.</summary>
         public struct MinMaxGradient
         {
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
-
             public MinMaxGradient(Color min, Color max)
             {
-                colorMin = min;
-                colorMax = max;
             }
         }
     }
