@@ -38,9 +38,6 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>Called on the copy after Instantiate; types with other mutable state copy it here.</summary>
-        internal virtual void OnCloned() { }
-
         internal override void DestroyNow()
         {
             base.DestroyNow();
@@ -50,20 +47,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool _enabled = true;
+        public bool enabled { get; set; } = true;
 
-        public bool enabled
-        {
-            get => _enabled;
-            set
-            {
-                if (_enabled == value) return;
-                _enabled = value;
-                Engine.EnabledChanged(this, value);
-            }
-        }
-
-        public bool isActiveAndEnabled => _enabled && gameObject != null && gameObject.activeInHierarchy && !Destroyed;
+        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy && !Destroyed;
     }
 
     public class MonoBehaviour : Behaviour
