@@ -16,8 +16,6 @@ namespace PeakCasino.Tests
         /// <summary>The built casino at the Airport, in English, with no dialog left open.</summary>
         private static void Casino()
         {
-            World.Boot();
-            GameWorld.Language(LocalizedText.Language.English);
             World.Airport();
             Assert.False(NpcDialog.IsOpen);
         }
