@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BepInEx.Configuration;
 using PeakCasino.Economy;
-using PeakCasino.Games.Wheel;
 using PeakCasino.Localization;
 using PeakCasino.Npcs;
 using UnityEngine;
