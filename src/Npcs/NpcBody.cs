@@ -131,18 +131,18 @@ namespace PeakCasino.Npcs
 
         private IEnumerator GestureRoutine(string state)
         {
-            if (Sitting)
+            if (Sitting && state != "PickUp")
             {
-                // Seated figures skip the gesture.
+                // Seated figures skip every gesture but PickUp.
                 yield return new WaitForSeconds(0.1f);
                 _gesture = null;
                 yield break;
             }
             Fade(state, 0.2f);
             yield return new WaitForSeconds(_anim[state].length);
-            // Returns to Idle only if nothing else has taken over; a walk or sit started meanwhile
-            // keeps its own animation.
-            if (!Sitting && !Moving) Fade("Idle", 0.3f);
+            // Returns to Idle, which a seated figure also holds, unless a walk started meanwhile
+            // and keeps its own animation.
+            if (!Moving) Fade("Idle", 0.3f);
             _gesture = null;
         }
 

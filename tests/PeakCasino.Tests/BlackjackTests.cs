@@ -167,6 +167,21 @@ namespace PeakCasino.Tests
             Assert.Equal($"{BlackjackNet.LocalName.ToUpperInvariant()} -1 CHIPS", table.MessageText.text);
         }
 
+        [Fact]
+        public void TheMastersActionReachingAClientStillDealingPlaysOnceTheDealEnds()
+        {
+            int seed = SeedFor(s => !BlackjackRules.IsBlackjack(Cards(s, 0, 2)) && !BlackjackRules.IsBlackjack(Cards(s, 1, 3)));
+            BlackjackTable table = Airport();
+            GameWorld.Goto("Seat_2_Bet");
+            Wallet.AddChips(1);
+            GameWorld.Use("Seat_2_Bet");
+            table.ApplyDeal(seed);
+            Assert.Equal(BlackjackTable.TableState.Dealing, table.State);
+            table.ApplyAction(Seat, PlayerAction.Stand);
+            Assert.True(World.WaitUntil(() => table.State == BlackjackTable.TableState.Result, 8f));
+            Assert.Equal(2, table.Seats[Seat].Cards.Count);
+        }
+
         // ------------------------------------------------------------------ patrons (job 16)
 
         [Fact]

@@ -113,7 +113,7 @@ public static class BlackjackAudio
 							}
 						}
 					}
-					if (_sfxGroup is null)
+					if (_sfxGroup == null)
 					{
 						_sfxGroup = fallback;
 					}

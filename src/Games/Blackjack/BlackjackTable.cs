@@ -826,6 +826,8 @@ namespace PeakCasino.Games.Blackjack
             // Starting from -1 makes NextTurn scan from seat 0.
             TurnSeat = -1;
             NextTurn();
+            // An action that came in while this client was still dealing is played now.
+            PumpActions();
         }
 
         int OccupiedCount() { int n = 0; foreach (var s in Seats) if (s.Occupied) n++; return n; }
@@ -889,9 +891,9 @@ namespace PeakCasino.Games.Blackjack
 
         public void ApplyAction(int seat, PlayerAction action)
         {
-            if (State != TableState.Playing) return;
+            if (State != TableState.Playing && State != TableState.Dealing) return;
             // Actions are queued, not run. A client may receive the next action while the previous
-            // card is still flying.
+            // card, or its own deal, is still flying.
             _pending.Enqueue((seat, action));
             PumpActions();
         }

@@ -47,7 +47,7 @@ internal static class ChipService
         if (payout > 0)
         {
             // If crediting throws, the error is logged and the outcome is still returned, with no
-            // toast.
+            // toast and a payout of 0, since nothing was credited.
             try
             {
                 Wallet.AddChips(payout);
@@ -55,6 +55,7 @@ internal static class ChipService
             catch (System.Exception e)
             {
                 CasinoLog.Error($"[Blackjack/Chips] Auszahlung fehlgeschlagen: {e}");
+                payout = 0;
                 return result;
             }
             switch (result)

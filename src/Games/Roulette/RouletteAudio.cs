@@ -102,7 +102,7 @@ public static class RouletteAudio
                             mixer = group.audioMixer;
                         }
                     }
-                    _sfxGroup ??= sfx;
+                    if (_sfxGroup == null) _sfxGroup = sfx;
                 }
 
                 // Letzter Ausweg: die Master-Gruppe des gefundenen Mixers.

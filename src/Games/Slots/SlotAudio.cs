@@ -83,7 +83,7 @@ public static class SlotAudio
                         if (mixer is null) mixer = g.audioMixer;
                     }
 
-                    if (_sfxGroup is null) _sfxGroup = named;
+                    if (_sfxGroup == null) _sfxGroup = named;
                 }
 
                 if (_sfxGroup == null && mixer != null)
