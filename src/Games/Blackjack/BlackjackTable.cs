@@ -323,7 +323,7 @@ namespace PeakCasino.Games.Blackjack
                 slot.Rng = new System.Random(list[i].Seed + _bettingRound);
                 // Next(1, 4) yields 1 to 3 chips.
                 slot.TargetChips = slot.Rng.Next(1, 4);
-                slot.NextBetAt = now + DoubleChance + (float)slot.Rng.NextDouble() * Mathf.Min(5f, span * DoubleChance);
+                slot.NextBetAt = now + 0.6f + (float)slot.Rng.NextDouble() * Mathf.Min(5f, span * 0.6f);
             }
         }
         void PlaceBets(System.Collections.Generic.IReadOnlyList<PeakCasino.Npcs.NpcPatron> list, float now)

@@ -60,7 +60,7 @@ public class ShoeInteract : MonoBehaviour, IInteractibleConstant
         if (_hovered == on || HoverRenderers == null) return;
         _hovered = on;
         _block ??= new MaterialPropertyBlock();
-        _block.SetColor("_EmissionColor", on ? new Color(CastSeconds, 0.3f, 0.1f) : Color.black);
+        _block.SetColor("_EmissionColor", on ? new Color(0.4f, 0.3f, 0.1f) : Color.black);
         foreach (var r in HoverRenderers)
             if (r != null) r.SetPropertyBlock(_block);
     }
