@@ -347,13 +347,13 @@ public static class BlackjackAudio
 	private static AudioClip Build(string name, float seconds, Func<float, float, float> generator)
 	{
 		// The count is truncated, so 0.16 s gives 7056 samples.
-		int count = (int)(seconds * 44100f);
+		int count = (int)(seconds * Rate);
 		float[] samples = new float[count];
 		// Starting above zero keeps a silent clip from dividing by zero.
 		float peak = 0.001f;
 		for (int i = 0; i < count; i++)
 		{
-			float t = (float)i / 44100f;
+			float t = (float)i / Rate;
 			float sample = generator(t, seconds);
 			samples[i] = sample;
 			peak = Mathf.Max(peak, Mathf.Abs(sample));

@@ -424,8 +424,8 @@ namespace PeakCasino.Games.Blackjack
         public Material ChipMaterial;
         public Transform DealerHand;
         public Transform ShoeAnchor;
-        public Transform[] BetSpots = new Transform[5];
-        public Transform[] HandSpots = new Transform[5];
+        public Transform[] BetSpots = new Transform[BlackjackRules.Seats];
+        public Transform[] HandSpots = new Transform[BlackjackRules.Seats];
         /// <summary>Die Lichterketten am Rahmen.</summary>
         public Renderer[] Lights;
         public Material LightOff;
@@ -449,7 +449,7 @@ namespace PeakCasino.Games.Blackjack
 
         // --- Zustand (auf Clients nur angezeigt, vom Master entschieden) ---------
         public TableState State { get; private set; } = TableState.Idle;
-        public readonly Seat[] Seats = new Seat[5];
+        public readonly Seat[] Seats = new Seat[BlackjackRules.Seats];
         public readonly List<byte> DealerCards = new List<byte>();
         public bool HoleRevealed { get; private set; }
 
@@ -518,7 +518,7 @@ namespace PeakCasino.Games.Blackjack
             if (TitleText != null)
             {
                 // Der Titel nimmt den Tischwert auf - der VIP-Salon traegt seinen eigenen Namen.
-                string mark = Tier >= 4 ? Localization.Loc.T("table.name.vip") : Localization.Loc.T("table.name");
+                string mark = Tier >= TableTier.Vip ? Localization.Loc.T("table.name.vip") : Localization.Loc.T("table.name");
                 TitleText.text = mark + "\n<size=60%>" + Localization.Loc.T("table.chip", ChipValue) + "</size>";
             }
             if (State == TableState.Idle && MessageText != null) MessageText.text = IdleText();

@@ -196,7 +196,7 @@ namespace PeakCasino.Games.Blackjack
 
             // Seats are numbered 0 to 4. Each seat needs BetSpot_s and HandSpot_s as direct
             // children, or Require throws.
-            for (var s = 0; s < 5; s++)
+            for (var s = 0; s < BlackjackRules.Seats; s++)
             {
                 table.BetSpots[s] = Require(root, $"BetSpot_{s}");
                 table.HandSpots[s] = Require(root, $"HandSpot_{s}");
@@ -219,7 +219,7 @@ namespace PeakCasino.Games.Blackjack
             tableCollider.size = new Vector3(1.9f, TableTop, 1.1f);
 
             // Anklickbare Flaechen je Platz (Einsatz und Hand) und fuer den Dealer.
-            for (var s = 0; s < 5; s++)
+            for (var s = 0; s < BlackjackRules.Seats; s++)
             {
                 // Click areas are built only after the anchors are known. Their x/z positions are
                 // taken directly in root space, which holds because Require only finds direct
@@ -462,7 +462,7 @@ namespace PeakCasino.Games.Blackjack
 
         public static int Clamp(int tier)
         {
-            return Mathf.Clamp(tier, 0, 4);
+            return Mathf.Clamp(tier, 0, Vip);
         }
 
         public static Color BodyColor(int tier)
