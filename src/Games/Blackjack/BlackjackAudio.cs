@@ -258,7 +258,7 @@ public static class BlackjackAudio
 		int step = (int)(t / 0.18f);
 		if (step < melody.Length)
 		{
-			float local = t - (float)step * 0.18f;
+			float local = t - step * 0.18f;
 			float freq = melody[step];
 			float tone = Mathf.Sin(2f * MathF.PI * freq * local) + 0.4f * Mathf.Sin(2f * MathF.PI * freq * 2f * local) + 0.12f * Mathf.Sin(2f * MathF.PI * freq * 4f * local);
 			sample += tone / 1.5f * Env(local, 0.004f, 0.03f, 9f) * 0.5f;
@@ -269,7 +269,7 @@ public static class BlackjackAudio
 			int bassStep = (int)(bassTime / 0.18f);
 			if (bassStep < melody.Length)
 			{
-				float bassLocal = bassTime - (float)bassStep * 0.18f;
+				float bassLocal = bassTime - bassStep * 0.18f;
 				float bassFreq = melody[bassStep] * 0.5f;
 				sample += Mathf.Sin(2f * MathF.PI * bassFreq * bassLocal) * Env(bassLocal, 0.005f, 0.05f, 10f) * 0.28f;
 			}
@@ -324,7 +324,7 @@ public static class BlackjackAudio
 		_noiseState ^= _noiseState << 13;
 		_noiseState ^= _noiseState >> 17;
 		_noiseState ^= _noiseState << 5;
-		return (float)_noiseState / 4.2949673E+09f * 2f - 1f;
+		return _noiseState / 4.2949673E+09f * 2f - 1f;
 	}
 
 	private static float Arpeggio(float t, float[] notes, float noteLength, float gain)
@@ -332,7 +332,7 @@ public static class BlackjackAudio
 		// Past the last note, the index stays on that note. The final note holds for 0.5 s instead
 		// of 0.02 s, so it rings out.
 		int index = Mathf.Min(notes.Length - 1, (int)(t / noteLength));
-		float local = t - (float)index * noteLength;
+		float local = t - index * noteLength;
 		float freq = notes[index];
 		float tone = Mathf.Sin(2f * MathF.PI * freq * local) + 0.35f * Mathf.Sin(2f * MathF.PI * freq * 2f * local) + 0.15f * Mathf.Sin(2f * MathF.PI * freq * 3f * local);
 		float hold = ((index == notes.Length - 1) ? 0.5f : 0.02f);
