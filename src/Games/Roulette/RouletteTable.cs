@@ -313,10 +313,10 @@ namespace PeakCasino.Games.Roulette
             if (State != TableState.Betting) return;
             // Only the authority draws. Other clients get the number through SendSpin and run
             // PlaySpin with it, so every table shows and settles the same number.
-            int combined = Environment.TickCount * 397 ^ Id ^ (int)(Time.realtimeSinceStartup * 1000f);
-            var fresh = new System.Random(combined);
+            int seed = Environment.TickCount * 397 ^ Id ^ (int)(Time.realtimeSinceStartup * 1000f);
+            var rng = new System.Random(seed);
             // The upper bound is exclusive, so the result is 0 to 36.
-            int number = fresh.Next(0, 37);
+            int number = rng.Next(0, 37);
             CasinoLog.Info($"[Roulette/Spin] Tisch {Id}: {number} ({RouletteRules.ColorName(number)}), {_bets.Count} Einsaetze.");
             // The number is sent before the local spin starts, so remote clients begin as close as
             // possible to the host.
@@ -436,8 +436,8 @@ namespace PeakCasino.Games.Roulette
             }
             // Same 0.0046 step as the chip stacks, so the dolly rests on top of the winning stack.
             // Anchors for 0 to 36 are keyed by the drawn number.
-            if (Dolly != null && Anchors.TryGetValue((byte)number, out Transform dolly) && dolly != null)
-                Dolly.position = dolly.position + Vector3.up * 0.0046f * CountChipsOn((byte)number);
+            if (Dolly != null && Anchors.TryGetValue((byte)number, out Transform anchor) && anchor != null)
+                Dolly.position = anchor.position + Vector3.up * 0.0046f * CountChipsOn((byte)number);
             yield return new WaitForSeconds(0.4f);
 
             // Null ohne Einsatz darauf: das Haus gewinnt.
@@ -598,13 +598,13 @@ namespace PeakCasino.Games.Roulette
                 _audioRouted = true;
             }
 
-            Transform onlyCam = MainCamera.instance != null ? MainCamera.instance.transform : null;
-            if (onlyCam != null)
+            Transform cam = MainCamera.instance != null ? MainCamera.instance.transform : null;
+            if (cam != null)
             {
                 Vector3 measure = transform.TransformPoint(new Vector3(0f, 0.8f, 0f));
                 // 20.25 = 4.5², so the camera must be within 4.5 units of a point 0.8 units above
                 // the table origin.
-                InteractionRange.Report(Id, (onlyCam.position - measure).sqrMagnitude < 20.25f);
+                InteractionRange.Report(Id, (cam.position - measure).sqrMagnitude < 20.25f);
             }
 
             // Lockmelodie: nur im Leerlauf hörbar, sanft ein- und ausgeblendet.
