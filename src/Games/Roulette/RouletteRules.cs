@@ -117,7 +117,7 @@ namespace PeakCasino.Games.Roulette
                 new Color(0.95f, 0.75f, 0.20f), new Color(0.60f, 0.20f, 0.75f),
                 new Color(0.95f, 0.50f, 0.15f), new Color(0.20f, 0.75f, 0.80f)
             };
-            if (PeakCasino.Games.Roulette.RoulettePatronPlay.IsPatronActor(actorNumber))
+            if (RoulettePatronPlay.IsPatronActor(actorNumber))
                 return palette[(5 + RoulettePatronPlay.IndexOf(actorNumber) * 2) % palette.Length];
             // Player colours wrap by actor number, so actor 9 gets index 1.
             int i = actorNumber < 0 ? 0 : actorNumber % palette.Length;  // negative Actors bekommen die erste Farbe

@@ -6,7 +6,6 @@ using PeakCasino.Economy;
 using PeakCasino.Games.Roulette.Localization;
 using TMPro;
 using UnityEngine;
-using Wallet = PeakCasino.Economy.Wallet;
 
 namespace PeakCasino.Games.Roulette
 {
@@ -190,7 +189,7 @@ namespace PeakCasino.Games.Roulette
             }
             // Keys 0 to 48 are accepted. Anything from 49 up, and a zero or negative count, is
             // dropped without a log line.
-            if (key >= 49 || count <= 0) return;
+            if (key >= RouletteRules.KeyCount || count <= 0) return;
 
             BetEntry entry = null;
             foreach (BetEntry b in _bets)
