@@ -82,7 +82,7 @@ namespace PeakCasino.Games.Roulette
             {
                 // Runde laeuft -> einmal pro Runde planen, bis zum Schluss verteilt
                 if (state == RouletteTable.TableState.Betting && _plannedRound != _table.Round)
-                    Plan(Mathf.Max(1f, _table.BetsCloseIn - 5f - 0.5f), false);
+                    Plan(Mathf.Max(1f, _table.BetsCloseIn - RouletteTable.MinSecondsAfterBet - 0.5f), false);
                 else if (state == RouletteTable.TableState.Idle && _pending.Count == 0)
                 {
                     // Clearing the round marker lets the next Betting phase plan again.
@@ -96,7 +96,7 @@ namespace PeakCasino.Games.Roulette
                         float bettingSeconds = Plugin.BettingSeconds != null ? Plugin.BettingSeconds.Value : 15f;
                         // No round is open yet, so the window comes from the configured betting
                         // time, raised to at least 5 s. 15 s gives 9.5 s.
-                        if (Plan(Mathf.Max(1f, Mathf.Max(5f, bettingSeconds) - 5f - 0.5f), true))
+                        if (Plan(Mathf.Max(1f, Mathf.Max(RouletteTable.MinSecondsAfterBet, bettingSeconds) - RouletteTable.MinSecondsAfterBet - 0.5f), true))
                             CasinoLog.Info($"[Roulette/Npc] Tisch {_table.Id}: Patron eroeffnet die Runde.");
                     }
                 }
