@@ -199,7 +199,7 @@ public static class RouletteAudio
         ? Mathf.Clamp(Plugin.SoundVolume.Value, 0f, 2f)
         : 1f;
 
-    /// <summary>Gesamt plus eigener Regler fuer die Lockmelodie (Config Audio.Attract).</summary>
+    /// <summary>Gesamt plus eigener Regler fuer die Lockmelodie (Config Audio.AttractVolume).</summary>
     public static float AttractVolume => Volume * (Plugin.AttractVolume != null
         ? Mathf.Clamp(Plugin.AttractVolume.Value, 0f, 2f)
         : 1f);
