@@ -43,8 +43,8 @@ namespace PeakCasino.Games.Slots
         MaterialPropertyBlock _hoverBlock;
         bool _hovered;
 
-        float _leverTarget = -12f;   // idle leicht kippend
-        float _leverAngle = -12f;
+        float _leverTarget = LeverIdleAngle;   // idle leicht kippend
+        float _leverAngle = LeverIdleAngle;
         public const float LeverIdleAngle = -12f;
         public const float LeverPulledAngle = 72f;
 
@@ -65,7 +65,7 @@ namespace PeakCasino.Games.Slots
         Color _marqueeLightColor = Color.white;
 
         /// <summary>Einsatz: der Jackpot-Automat kostet fest 20 Chips, sonst je nach Stufe.</summary>
-        public int Price => IsJackpot ? 20 : TierInfo.Price(Tier);
+        public int Price => IsJackpot ? JackpotPot.SpinPrice : TierInfo.Price(Tier);
 
         /// <summary>Auszahlung der Maschine für ein Ergebnis. Der Jackpot-Automat zahlt beim Jackpot den Pott,
         /// sonst die Silber-Multiplikatoren auf seinen Einsatz.</summary>
@@ -507,8 +507,8 @@ namespace PeakCasino.Games.Slots
             // Cooldown lasts 2.5 s, and the result message and lights last 7 s. Ambient audio
             // resumes only after the 7 s.
             State = MachineState.Cooldown;
-            _cooldownUntil = Time.time + 2.5f;
-            _messageUntil = Time.time + 7f;
+            _cooldownUntil = Time.time + CooldownSeconds;
+            _messageUntil = Time.time + MessageHoldSeconds;
             _spin = null;
         }
 
@@ -563,7 +563,7 @@ namespace PeakCasino.Games.Slots
             if (Audio == null || clip == null) return;
             // One-shots are halved and scaled by the player's volume. A stop click at 0.9 plays at
             // 0.45 times that volume.
-            Audio.PlayOneShot(clip, volume * 0.5f * SlotAudio.Volume);
+            Audio.PlayOneShot(clip, volume * OneShotVolume * SlotAudio.Volume);
         }
 
         /// <summary>Anbieten, solange der Automat frei steht und der lokale Spieler handlungsfähig ist.</summary>
