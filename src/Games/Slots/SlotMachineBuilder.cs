@@ -60,7 +60,7 @@ public static class SlotMachineBuilder
         Material bodyMat = null, trimMat = null, lampProto = null, reelProto = null, marqueeMat = null;
         var bodyRenderers = new List<Renderer>();
         var lamps = new List<Renderer>();
-        Renderer prefabPivot = null;
+        Renderer beacon = null;
         foreach (var renderer in root.GetComponentsInChildren<Renderer>(true))
         {
             // Particle renderers keep their own materials and never count as lamps or body parts.
@@ -95,7 +95,7 @@ public static class SlotMachineBuilder
                         // Only renderers named "Lamp_..." join the board lamps. Any other M_Lamp
                         // renderer becomes the beacon, and only the last such one is kept.
                         if (renderer.name.StartsWith("Lamp_", StringComparison.Ordinal)) lamps.Add(renderer);
-                        else prefabPivot = renderer;
+                        else beacon = renderer;
                         break;
                     case "M_Reel": reelProto = mat; break;
                     case "M_Marquee": marqueeMat ??= Emissive(mat, glow, glow); mats[i] = marqueeMat; changed = true; break;
@@ -113,7 +113,7 @@ public static class SlotMachineBuilder
         var lampBright = Emissive(lampBase, Color.white, glow * 4f);
         foreach (var lamp in lamps) lamp.sharedMaterial = lampOff;
         // The beacon is outside the lamps array, so it keeps lampOn.
-        if (prefabPivot != null) prefabPivot.sharedMaterial = lampOn; // beacon stays lit
+        if (beacon != null) beacon.sharedMaterial = lampOn; // beacon stays lit
 
         // The reel material is copied, so the texture assignments below don't alter the bundle's
         // own material.
