@@ -372,7 +372,7 @@ public static class SlotMachineBuilder
         pivotObj.transform.SetParent(root.transform, false);
         pivotObj.transform.localPosition = new(0.445f, 1.35f, 0f);
         // At rest the lever is tilted 12° about x.
-        pivotObj.transform.localRotation = Quaternion.Euler(-12f, 0f, 0f);
+        pivotObj.transform.localRotation = Quaternion.Euler(SlotMachine.LeverIdleAngle, 0f, 0f);
         // The primitive cylinder is 2 units tall. Scale 0.17 gives a 0.34 m arm, and centring it
         // at 0.17 makes it start at the pivot. The knob sits at its tip, at 0.36.
         Cylinder(pivotObj, "LeverArm", new(0f, 0.17f, 0f), Quaternion.identity, new(0.024f, 0.17f, 0.024f), chrome);
