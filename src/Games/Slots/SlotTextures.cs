@@ -251,7 +251,7 @@ namespace PeakCasino.Games.Slots
                 {
                     // Two cherries on a curving green stem.
                     Color stem = new Color(0.20f, 0.45f, 0.15f), leaf = new Color(0.30f, 0.62f, 0.22f);
-                    Color berry = new Color(0.85f, 0.08f, 0.12f), bight = new Color(1f, 0.6f, 0.6f);
+                    Color berry = new Color(0.85f, 0.08f, 0.12f), highlight = new Color(1f, 0.6f, 0.6f);
                     c.ThickLine(64, 112, 44, 64, 5f, stem);
                     c.ThickLine(64, 112, 86, 64, 5f, stem);
                     c.FillEllipse(82, 106, 18, 7, 25f, leaf);
@@ -262,8 +262,8 @@ namespace PeakCasino.Games.Slots
                     c.FillCircle(86, 50, 23, ink);
                     c.FillCircle(44, 50, 20, berry);
                     c.FillCircle(86, 50, 20, berry);
-                    c.FillCircle(37, 58, 6, bight);
-                    c.FillCircle(79, 58, 6, bight);
+                    c.FillCircle(37, 58, 6, highlight);
+                    c.FillCircle(79, 58, 6, highlight);
                     break;
                 }
                 case SlotSymbol.Lemon:
@@ -348,14 +348,14 @@ namespace PeakCasino.Games.Slots
                 }
                 case SlotSymbol.Heart:
                 {
-                    Color red = new Color(0.88f, 0.10f, 0.25f), bight = new Color(1f, 0.6f, 0.7f);
+                    Color red = new Color(0.88f, 0.10f, 0.25f), highlight = new Color(1f, 0.6f, 0.7f);
                     c.FillCircle(46, 78, 25, ink);
                     c.FillCircle(82, 78, 25, ink);
                     c.FillPolygon(new[] { new Vector2(22, 72), new Vector2(106, 72), new Vector2(64, 16) }, ink);
                     c.FillCircle(46, 78, 22, red);
                     c.FillCircle(82, 78, 22, red);
                     c.FillPolygon(new[] { new Vector2(25, 71), new Vector2(103, 71), new Vector2(64, 20) }, red);
-                    c.FillCircle(40, 88, 6, bight);
+                    c.FillCircle(40, 88, 6, highlight);
                     break;
                 }
                 case SlotSymbol.Skull:
