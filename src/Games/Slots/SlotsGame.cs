@@ -49,7 +49,7 @@ namespace PeakCasino.Games.Slots
         /// <summary>Stellt eine Jackpot-Maschine der Stufe Gold auf.</summary>
         public static GameObject SpawnJackpot(int id, Vector3 position, Quaternion rotation)
         {
-            GameObject go = Spawn(id, 3, position, rotation);
+            GameObject go = Spawn(id, (int)MachineTier.Gold, position, rotation);
             if (go == null)
             {
                 return null;
