@@ -214,8 +214,7 @@ public static class SlotAudio
     public static AudioClip Lose => _lose ?? (_lose = Build("PeakCasinoSlots_Lose", 0.7f, (t, d) =>
     {
         // A soft, short downward glide.
-        float note1 = Saw(Mathf.Lerp(170f, 85f, t / d), t);
-        return note1 * Env(t, 0.010f, 0.60f, 3.0f) * 0.45f;
+        return Saw(Mathf.Lerp(170f, 85f, t / d), t) * Env(t, 0.010f, 0.60f, 3.0f) * 0.45f;
     }));
 
     public static AudioClip Curse => _curse ?? (_curse = Build("PeakCasinoSlots_Curse", 1.4f, (t, d) =>
