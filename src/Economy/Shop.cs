@@ -126,7 +126,7 @@ namespace PeakCasino.Economy
             }
             // The Airport scene keeps purchases; any other scene starts the removal.
             if (scene != "Airport" && Purchased.Count > 0)
-                ((MonoBehaviour)Plugin.Instance).StartCoroutine(RemovePurchases());
+                Plugin.Instance.StartCoroutine(RemovePurchases());
         }
 
         static IEnumerator RemovePurchases()

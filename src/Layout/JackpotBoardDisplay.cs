@@ -36,7 +36,7 @@ namespace PeakCasino.Layout
             int pot = JackpotPot.Current;
             if (pot == _shown) return;
             _shown = pot;
-            ((TMP_Text)_text).text = string.Format("{0:N0} CHIPS", pot);
+            _text.text = string.Format("{0:N0} CHIPS", pot);
         }
     }
 }
