@@ -73,7 +73,6 @@ namespace PeakCasino.Economy
             // Coins are read once so the label, the chip preview and the enabled flag agree. With
             // 7 coins the option offers 70 chips; with 0 it is shown disabled.
             int coins = Wallet.Coins;
-            string text = body;
             var options = new List<NpcDialog.Option>();
             options.Add(new NpcDialog.Option(
                 coins > 0 ? Loc.T("cashier.exchange", coins, coins * Wallet.ChipsPerCoin) : Loc.T("cashier.exchange.none"),
@@ -82,7 +81,7 @@ namespace PeakCasino.Economy
             options.Add(new NpcDialog.Option(Loc.T("cashier.howto"),
                 () => OpenMain(Loc.T("npc.cashier.howto", Wallet.ChipsPerCoin))));
             options.Add(new NpcDialog.Option(Loc.T("cashier.bye"), Bye));
-            Show(text, options);
+            Show(body, options);
         }
 
         private void OpenShop(int page)
