@@ -137,7 +137,7 @@ namespace PeakCasino.Npcs
             if (game.Game == "slots")
             {
                 // A third of the machines get a player.
-                if ((game.Id - 1000) % 3 != 0) return;
+                if ((game.Id - GameRegistry.IdBase) % 3 != 0) return;
                 var facing = root.forward;
                 facing.y = 0f;
                 var pos = root.position + facing.normalized * 0.75f;
