@@ -64,15 +64,15 @@ namespace PeakCasino.Npcs
         }
         private void CheckPlace()
         {
-            bool yield_ = false;
+            bool yieldSeat = false;
             foreach (var ch in Character.AllCharacters)
             {
                 if (ch == null || ch.data == null || ch.data.dead) continue;
                 var d = ch.Center - _stool;
                 d.y = 0f;
-                if (d.sqrMagnitude < YieldRadius * YieldRadius) { yield_ = true; break; }
+                if (d.sqrMagnitude < YieldRadius * YieldRadius) { yieldSeat = true; break; }
             }
-            if (yield_)
+            if (yieldSeat)
             {
                 _freeSince = Time.time;
                 if (_seated && !_body.Moving)
